@@ -1,0 +1,10 @@
+namespace IPhoneRecovery.CallHistoryModule.CalendarsButton
+{
+    /// <summary>
+    /// The view model that backs the call history button.
+    /// </summary>
+    public interface ICallHistoryButtonViewModel
+    {
+        ICallHistoryButtonView View { get; }
+    }
+}

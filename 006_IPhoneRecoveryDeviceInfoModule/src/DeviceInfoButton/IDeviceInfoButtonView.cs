@@ -1,0 +1,10 @@
+namespace IPhoneRecovery.DeviceInfoModule.DeviceInfoButton
+{
+    /// <summary>
+    /// View side of the home-screen button, paired with its view model.
+    /// </summary>
+    public interface IDeviceInfoButtonView
+    {
+        IDeviceInfoButtonViewModel Model { get; set; }
+    }
+}

@@ -1,0 +1,17 @@
+using System;
+
+namespace IPhoneRecovery.DeviceInfoModule.Properties
+{
+    [Flags]
+    public enum ImplicitUseKindFlags
+    {
+        /// <summary>
+        /// Default combines Access, Assign and fixed-constructor instantiation, 1 | 2 | 4 = 7.
+        /// </summary>
+        Default = Access | Assign | InstantiatedWithFixedConstructorSignature,
+        Access = 1,
+        Assign = 2,
+        InstantiatedWithFixedConstructorSignature = 4,
+        InstantiatedNoFixedConstructorSignature = 8
+    }
+}

@@ -1,0 +1,17 @@
+using System.Collections.ObjectModel;
+using IPhoneRecovery.ApplicationSettings.Common;
+using IPhoneRecovery.InternetHistoryModule.Model;
+
+namespace IPhoneRecovery.InternetHistoryModule.InternetHistoryList
+{
+    public interface IInternetHistoryListViewModel : IListViewModel
+    {
+        IInternetHistoryListView View { get; }
+        string TrialMessageText { get; set; }
+        bool TrialMessageGridVisibility { get; set; }
+        /// <summary>
+        /// Bound as the grid's ItemsSource, and copied on the UI thread for export.
+        /// </summary>
+        ObservableCollection<InternetHistoryEntry> InternetHistoryEntriesList { get; set; }
+    }
+}

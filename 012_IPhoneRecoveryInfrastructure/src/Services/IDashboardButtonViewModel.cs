@@ -1,0 +1,9 @@
+namespace IPhoneRecovery.Infrastructure.Services
+{
+    public class IDashboardButtonViewModel
+    {
+        public IDashboardButtonViewModel()
+        {
+        }
+    }
+}

@@ -1,0 +1,9 @@
+using IPhoneRecovery.Infrastructure.Views;
+
+namespace IPhoneRecovery.Infrastructure.ViewModels
+{
+    public interface IConfirmationDialogViewModel
+    {
+        IConfirmationDialogView View { get; }
+    }
+}

@@ -1,0 +1,9 @@
+using IPhoneRecovery.Infrastructure.Views;
+
+namespace IPhoneRecovery.Infrastructure.ViewModels
+{
+    public interface ITopMainPanelControlViewModel
+    {
+        ITopMainPanelControlView View { get; }
+    }
+}

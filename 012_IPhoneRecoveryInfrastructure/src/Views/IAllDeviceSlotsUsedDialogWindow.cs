@@ -1,0 +1,8 @@
+namespace IPhoneRecovery.Infrastructure.Views
+{
+    public interface IAllDeviceSlotsUsedDialogWindow
+    {
+        void ShowDialog();
+        void Hide();
+    }
+}

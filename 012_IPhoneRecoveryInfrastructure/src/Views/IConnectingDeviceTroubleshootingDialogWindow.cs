@@ -1,0 +1,11 @@
+using System;
+
+namespace IPhoneRecovery.Infrastructure.Views
+{
+    public interface IConnectingDeviceTroubleshootingDialogWindow
+    {
+        Nullable<bool> ShowDialog();
+        void Hide();
+
+    }
+}

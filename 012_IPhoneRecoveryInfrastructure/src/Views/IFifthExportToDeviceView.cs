@@ -1,0 +1,9 @@
+namespace IPhoneRecovery.Infrastructure.Views
+{
+    public interface IFifthExportToDeviceView
+    {
+        void SetNotRatedLayout();
+        void SetLowRatingLayout();
+        void SetHighRatingLayout();
+    }
+}

@@ -1,0 +1,8 @@
+namespace IPhoneRecovery.Infrastructure.Views
+{
+    public interface ILastAvailableDeviceSlotAboutToUseDialogWindow
+    {
+        void ShowDialog();
+        void Hide();
+    }
+}

@@ -1,0 +1,9 @@
+using IPhoneRecovery.Infrastructure.ViewModels;
+
+namespace IPhoneRecovery.Infrastructure.Views
+{
+    public interface ILoadingDataPanelControlView
+    {
+        ILoadingDataPanelControlViewModel Model { get; set; }
+    }
+}

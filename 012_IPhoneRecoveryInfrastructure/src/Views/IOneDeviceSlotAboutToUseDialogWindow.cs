@@ -1,0 +1,8 @@
+namespace IPhoneRecovery.Infrastructure.Views
+{
+    public interface IOneDeviceSlotAboutToUseDialogWindow
+    {
+        void ShowDialog();
+        void Hide();
+    }
+}

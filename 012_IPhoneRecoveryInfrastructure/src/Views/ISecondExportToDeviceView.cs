@@ -1,0 +1,7 @@
+namespace IPhoneRecovery.Infrastructure.Views
+{
+    public interface ISecondExportToDeviceView
+    {
+        void SetBottomConnectionTokenTextBlock(string token);
+    }
+}
