@@ -10,7 +10,7 @@ using IPhoneRecovery.DeviceManagement.Utils;
 using IPhoneRecovery.DeviceManagement.Views;
 using IPhoneRecovery.Infrastructure;
 using IPhoneRecovery.Infrastructure.Services;
-using IPhoneRecovery.Infrastructure.Updates.SoftwareUpdateService;
+using static IPhoneRecovery.Infrastructure.Updates.SoftwareUpdateService;
 using IPhoneRecovery.Util;
 using Microsoft.Practices.Composite.Regions;
 using Microsoft.Practices.ServiceLocation;
@@ -143,6 +143,9 @@ namespace IPhoneRecovery.DeviceManagement
 
         void IDeviceLicenceManagementMainWindow.Hide()
         {
+            // The main window hides this one once it has a licence mode: from then on this is no
+            // longer the start window, and closing it only hides it.
+            IsStartApplicationWindow = false;
             base.Hide();
         }
 
@@ -196,7 +199,7 @@ namespace IPhoneRecovery.DeviceManagement
             //Check project's UAC licenses
             try
             {
-                licenseMode = EddActivationUtils.CheckLicense();
+                licenseMode = EddActivationUtilsSR.CheckLicense();
                 // When both providers report a licence, the DNA result is kept only if it ranks
                 // strictly higher. On a tie, the EDD mode is returned.
                 if (result > licenseMode)
@@ -225,16 +228,24 @@ namespace IPhoneRecovery.DeviceManagement
         }
 
         /// <summary>
+        /// Every build but the CE (retail) builds offers the free trial: the Trial builds and the
+        /// With/Without sync builds that the main window starts.
+        /// </summary>
+        private bool IsTrialBuild()
+        {
+            return appBuildType != AppBuildType.CEDiscounted && appBuildType != AppBuildType.CERetail;
+        }
+
+        /// <summary>
         /// CE builds always start at retail code entry. Trial builds first load the install date
         /// from the licence file, falling back to MinValue, so the trial page can show days left.
-        /// Any other build type shows no page.
         /// </summary>
         private void LoadStartPageOnBasisOfAppBuild()
         {
             if (appBuildType == AppBuildType.CEDiscounted || appBuildType == AppBuildType.CERetail)
             {
                 ShowPageAccordingToState(GuiOperationState.RetailActivationCode);
-            }else if (appBuildType == AppBuildType.TrialDiscounted || appBuildType == AppBuildType.TrialRetail)
+            }else if (IsTrialBuild())
 	        {
                 DateTime? installedDate = GetInstalledDateFromRegistry();
                 if (installedDate.HasValue)
@@ -355,6 +366,14 @@ namespace IPhoneRecovery.DeviceManagement
                     }
                 case GuiOperationState.ContinueWithTrial:
                     {
+                        // The free trial runs the program in trial mode for 14 days from the
+                        // install date.
+                        if (IsExpired())
+                        {
+                            MessageBox.Show(TrialDaysRemainText(), (String)this.FindResource("CommonError"), MessageBoxButton.OK, MessageBoxImage.Stop);
+                            break;
+                        }
+                        licenseMode = LicenseMode.TrialMode;
                         // The caller is only notified, and analytics only recorded, when a handler
                         // is attached.
                         if (OnUpdateLicenseMode != null)
@@ -389,7 +408,7 @@ namespace IPhoneRecovery.DeviceManagement
                     {
                         // Only trial builds go back to the trial page. Other builds stay on the
                         // current page but still record the event.
-                        if (AppBuildType == AppBuildType.TrialDiscounted || appBuildType.Equals(AppBuildType.TrialRetail))
+                        if (IsTrialBuild())
                         {
                             var view = contentRegion.GetView(typeof(ITrialLicenseView).ToString());
                             if (view != null)
@@ -409,7 +428,7 @@ namespace IPhoneRecovery.DeviceManagement
                     }
                 case GuiOperationState.Upgrade:
                     {
-                        if (AppBuildType == AppBuildType.TrialDiscounted || appBuildType.Equals(AppBuildType.TrialRetail))
+                        if (IsTrialBuild())
                         {
                             var view =
                                 contentRegion.GetView(typeof (IUpgradeLicenseView).ToString()) as IUpgradeLicenseView;
@@ -441,8 +460,7 @@ namespace IPhoneRecovery.DeviceManagement
                         }
                         else
                         {
-                            if (AppBuildType == AppBuildType.TrialDiscounted ||
-                                appBuildType.Equals(AppBuildType.TrialRetail))
+                            if (IsTrialBuild())
                             {
                                 var view = contentRegion.GetView(typeof (ITrialActivationCodeView).ToString());
                                 if (view != null)
@@ -484,8 +502,7 @@ namespace IPhoneRecovery.DeviceManagement
                         }
                         else
                         {
-                            if (AppBuildType == AppBuildType.TrialDiscounted ||
-                                appBuildType.Equals(AppBuildType.TrialRetail))
+                            if (IsTrialBuild())
                             {
                                 var view = contentRegion.GetView(typeof (ITrialActivationCodeView).ToString());
                                 if (view != null)
@@ -560,7 +577,7 @@ namespace IPhoneRecovery.DeviceManagement
         {
             // EDD reports failure as LicenseMode.None. In that case the stored licenseMode is left
             // as it was and no page changes.
-            var licenseMode = EddActivationUtils.Activate(activationCode);
+            var licenseMode = EddActivationUtilsSR.Activate(activationCode);
             if (licenseMode.Equals(LicenseMode.None))
             {
                 MessageBox.Show((String)this.FindResource("DeviceLicenceManagementMainWindowActivationCodeCouldntBeActivatePleaseCheckInternetConnection"), (String)this.FindResource("DeviceLicenceManagementMainWindowActivationCode"), MessageBoxButton.OK, MessageBoxImage.Hand);
@@ -587,7 +604,7 @@ namespace IPhoneRecovery.DeviceManagement
                     this.productKey = productKeys[0];
                     break;
                 case "fam":
-                    licenseMode = LicenseMode.GUI_Commercial_SingleUser;
+                    licenseMode = LicenseMode.GUI_Commercial_Family;
                     this.productKey = productKeys[1];
                     break;
                 case "ent":
@@ -735,7 +752,16 @@ namespace IPhoneRecovery.DeviceManagement
             ReActivationCancel,
             Activated,
             ContinueWithTrial,
-            Upgrade
+            Upgrade,
+            // Names the other windows use for the pages above.
+            FreeTrialSelected = ContinueWithTrial,
+            TrialLicense = TrialMainLicence,
+            LicenseDetails = TrialMainLicence,
+            UpdateToEnterprise = RetailActivationCode,
+            ActivatingDeviceDefault = RetailActivationCode,
+            UpgradeState = Upgrade,
+            LicenseDetailsAndPurchasePage = Upgrade,
+            ProductionDeviceSlotLimitationCannotAddDevice = Upgrade
         };
 
         public delegate void LicenseModeHandler(LicenseMode mode);

@@ -5,18 +5,14 @@ namespace IPhoneRecovery.Core
     using IPhoneRecovery.ApplicationSettings.Common;
     using IPhoneRecovery.ApplicationSettings.Licence;
     using IPhoneRecovery.Core.Views;
-    using IPhoneRecovery.DeviceLicenseManagement.Common.ViewModels;
     using IPhoneRecovery.DeviceManagement;
     using IPhoneRecovery.DeviceManagement.Views;
     using IPhoneRecovery.Infrastructure;
-    using IPhoneRecovery.Infrastructure.Common.Commands;
     using IPhoneRecovery.Infrastructure.Events;
-    using IPhoneRecovery.Infrastructure.ResourcesProcesor.GifImage;
     using IPhoneRecovery.Infrastructure.Services;
     using IPhoneRecovery.Infrastructure.Updates;
     using IPhoneRecovery.Infrastructure.ViewModels;
     using IPhoneRecovery.Infrastructure.Views;
-    using IPhoneRecovery.Recovery.Common.KeyboardInterrupt;
     using IPhoneRecovery.Util;
     using Microsoft.Practices.Composite.Events;
     using Microsoft.Practices.Composite.Logging;

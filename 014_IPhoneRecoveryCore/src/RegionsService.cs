@@ -317,7 +317,7 @@ namespace IPhoneRecovery.Core
             // Modules add report entries as they finish, so they are re-sorted by OrderIndex. The
             // collection is replaced, not sorted in place, and entries with equal indices keep
             // their relative order.
-            scanReportDialogWindowViewModel.ReportInfos = new System.Collections.ObjectModel.ObservableCollection<ReportInfo.ReportInfo>(scanReportDialogWindowViewModel.ReportInfos.OrderBy(r => r.OrderIndex).ToList());
+            scanReportDialogWindowViewModel.ReportInfos = new System.Collections.ObjectModel.ObservableCollection<Models.ReportInfo.ReportInfo>(scanReportDialogWindowViewModel.ReportInfos.OrderBy(r => r.OrderIndex).ToList());
             var scanReportDialogWindowView = ServiceLocator.Current.GetInstance<IScanReportDialogWindowViewModel>().View;
             scanReportDialogWindowView.ShowDialog();
         }
@@ -381,8 +381,8 @@ namespace IPhoneRecovery.Core
             RecoveryBackgroundWorker.ReportProgress(percentage);
 
             // Each module is isolated: an exception is logged and the loop moves on to the next
-            // category.
-            foreach (var module in recoveryModules)
+            // category. A stop request (CancelAsync) ends the loop before the next module.
+            foreach (var module in recoveryModules.TakeWhile(m => !RecoveryBackgroundWorker.CancellationPending))
                 try
                 {
                     module.RecoverFromIOSBackup(ref deviceInfo, ref currentRecoveryBackgroundWorker, runRecoveryAlgorithms);

@@ -114,9 +114,9 @@ namespace IPhoneRecovery.CalendarsModule.CalendarsList
                 string f = Filter.Substring(Filter.IndexOf("deleted+") + 8);
                 if (calItem.Recovered)
                 {
-                    if (calItem.Description.Contains(f, StringComparison.OrdinalIgnoreCase)
+                    if ((calItem.Description ?? string.Empty).Contains(f, StringComparison.OrdinalIgnoreCase)
                        || calItem.Summary.Contains(f, StringComparison.OrdinalIgnoreCase)
-                        || calItem.LocationTitle.Contains(f, StringComparison.OrdinalIgnoreCase)
+                        || (calItem.LocationTitle ?? string.Empty).Contains(f, StringComparison.OrdinalIgnoreCase)
                         || calItem.StartDateText.Contains(f, StringComparison.OrdinalIgnoreCase)
                         || calItem.EndDateText.Contains(f, StringComparison.OrdinalIgnoreCase))
                     {
@@ -143,9 +143,9 @@ namespace IPhoneRecovery.CalendarsModule.CalendarsList
                 // The search term is the text after the prefix: "all+Lunch" gives "Lunch".
                 string f = Filter.Substring(Filter.IndexOf("all+") + 4);
 
-                if (calItem.Description.Contains(f, StringComparison.OrdinalIgnoreCase)
+                if ((calItem.Description ?? string.Empty).Contains(f, StringComparison.OrdinalIgnoreCase)
                     || calItem.Summary.Contains(f, StringComparison.OrdinalIgnoreCase)
-                    || calItem.LocationTitle.Contains(f, StringComparison.OrdinalIgnoreCase)
+                    || (calItem.LocationTitle ?? string.Empty).Contains(f, StringComparison.OrdinalIgnoreCase)
                     || calItem.StartDateText.Contains(f, StringComparison.OrdinalIgnoreCase)
                     || calItem.EndDateText.Contains(f, StringComparison.OrdinalIgnoreCase)
                     )

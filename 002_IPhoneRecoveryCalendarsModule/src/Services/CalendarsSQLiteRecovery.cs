@@ -2,7 +2,8 @@ using System;
 using System.ComponentModel;
 using System.Data.SQLite;
 using System.Windows;
-using IPhoneRecovery.Infrastructure.Models.SQLiteSignature;
+using IPhoneRecovery.Infrastructure.Models;
+using static IPhoneRecovery.Infrastructure.Models.SQLiteSignature;
 using IPhoneRecovery.Infrastructure.Services;
 using IPhoneRecovery.Models.Calendar;
 

@@ -12,7 +12,7 @@ using IPhoneRecovery.CalendarsModule.CalendarsButton;
 using IPhoneRecovery.CalendarsModule.CalendarsList;
 using IPhoneRecovery.Infrastructure.Database;
 using IPhoneRecovery.Infrastructure.Services;
-using IPhoneRecovery.Infrastructure.Util;
+using IPhoneRecovery.Infrastructure.Utils;
 using IPhoneRecovery.Models;
 using IPhoneRecovery.Models.Calendar;
 using IPhoneRecovery.Models.ReportInfo;
@@ -193,7 +193,9 @@ namespace IPhoneRecovery.CalendarsModule.Services
                             "CalendarItem.start_tz, " +
                             "CalendarItem.all_day, " +
                             "CalendarItem.priority, " +
-                            "Location.title AS LocationTitle " +
+                            "Location.title AS LocationTitle, " +
+                            "Location.latitude, " +
+                            "Location.longitude " +
                             "FROM CalendarItem LEFT OUTER JOIN Location ON CalendarItem.location_id = Location.ROWID";
                     }
                     

@@ -156,9 +156,8 @@ namespace IPhoneRecovery.CalendarsModule.Services
                                 {
                                     if (colLength == 4)
                                     {
-                                        // 4-byte integers in columns 3 and 5 are read as dates;
-                                        // both write StartTime, so column 5 wins when both are
-                                        // present.
+                                        // 4-byte integers in columns 3 and 5 are read as the
+                                        // start and end dates.
                                         if (j == 3 || j == 5)
                                         {
                                             byte[] x = new byte[4];
@@ -169,7 +168,10 @@ namespace IPhoneRecovery.CalendarsModule.Services
                                             // 0x01020304.
                                             date = ((date & 0xff) << 24) + ((date & 0xff00) << 8) + ((date & 0xff0000) >> 8) + ((date >> 24) & 0xff);
                                             DateTime? dev = DateUtils.LongToIOSDateTime(date);
-                                            appointment.StartTime = dev;
+                                            if (j == 3)
+                                                appointment.StartTime = dev;
+                                            else
+                                                appointment.EndTime = dev;
                                         }
                                     }
                                     else
@@ -293,9 +295,9 @@ namespace IPhoneRecovery.CalendarsModule.Services
             int value_ = 0x00;
             value_ = bytes[start + length - 1];
 
-            for (int i = length; i > length; i--)
+            for (int i = length; i > 1; i--)
             {
-                value_ += bytes[((start + length) - i)] * (2 * ((i - 1) * 8));
+                value_ += bytes[((start + length) - i)] << ((i - 1) * 8);
             }
 
             return value_;
@@ -315,13 +317,13 @@ namespace IPhoneRecovery.CalendarsModule.Services
             return x;
         }
         /// <summary>
-        /// Length of the varint at start; each byte greater than 0x80 continues it, so 0x81 0x05
+        /// Length of the varint at start; each byte of 0x80 or more continues it, so 0x81 0x05
         /// has length 2.
         /// </summary>
         int huffman_check(int start, byte[] bytes)
         {
             int len = 1;
-            while (bytes[((start + len) - 1)] > 0x80)
+            while (bytes[((start + len) - 1)] >= 0x80)
             {
                 len++;
             }

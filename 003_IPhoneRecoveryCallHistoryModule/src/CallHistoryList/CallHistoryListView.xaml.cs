@@ -303,10 +303,9 @@ namespace IPhoneRecovery.CallHistoryModule.CallHistoryList
                     analyticsApi.PublishButtonEvent("Buy now - family");
                 else
                     analyticsApi.PublishButtonEvent("Buy now - enterprise");
-                // Whatever NavigateUri the link carries, the page opened here is always the family
-                // buy link. Opening it is queued on the dispatcher so the click handler returns
+                // Opening the link's page is queued on the dispatcher so the click handler returns
                 // first.
-                this.Dispatcher.BeginInvoke(new Action(() => HyperlinkUtils.ExecuteHyperlink(applicationConfigurationLoader.getApplicationConfiguration().FamBuyUrl)));
+                this.Dispatcher.BeginInvoke(new Action(() => HyperlinkUtils.ExecuteHyperlink(e.Uri != null ? e.Uri.AbsoluteUri : applicationConfigurationLoader.getApplicationConfiguration().FamBuyUrl)));
 
                 var shellView = ServiceLocator.Current.GetInstance<IShellView>();
                 // Failures in analytics, service lookup or activation are swallowed so that

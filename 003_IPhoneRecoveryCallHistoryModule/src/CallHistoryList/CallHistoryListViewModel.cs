@@ -165,9 +165,7 @@ namespace IPhoneRecovery.CallHistoryModule.CallHistoryList
             set
             {
                 this.selectedCallHistory = value;
-                // This raises the "SelectedConversationContact" property name, so bindings to
-                // SelectedCallHistory are not notified.
-                this.OnPropertyChanged("SelectedConversationContact");
+                this.OnPropertyChanged("SelectedCallHistory");
             }
         }
 

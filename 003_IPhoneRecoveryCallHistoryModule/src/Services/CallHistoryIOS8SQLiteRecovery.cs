@@ -1,6 +1,7 @@
 using System;
 using System.ComponentModel;
 using System.Data.SQLite;
+using IPhoneRecovery.Infrastructure.Models;
 using IPhoneRecovery.Infrastructure.Services;
 using IPhoneRecovery.Util;
 
@@ -35,14 +36,13 @@ namespace IPhoneRecovery.CallHistoryModule.Services
                         SQLiteCommand sqliteCommand = null;
                         using (sqliteCommand = new SQLiteCommand(sqliteConnection))
                         {
-                            // ZDATE counts seconds from 2001-01-01; adding 978307200 moves it to
-                            // the Unix epoch so that datetime can format it in local time for
-                            // comparison with the stored Date string.
+                            // ZDATE is compared raw with the raw date the record held; Duration was
+                            // rounded from the REAL ZDURATION, so it matches within half a second.
                             string strSQLQuery =
-                                "SELECT Z_PK, ZADDRESS, datetime(ZDATE + 978307200, 'unixepoch','localtime') AS CallDate, ZDURATION, ZCALLTYPE FROM ZCALLRECORD WHERE ZADDRESS == @ZADDRESS and CallDate == @CALLDATE and ZDURATION == @ZDURATION";
+                                "SELECT Z_PK, ZADDRESS, datetime(ZDATE + 978307200, 'unixepoch','localtime') AS CallDate, ZDURATION, ZCALLTYPE FROM ZCALLRECORD WHERE ZADDRESS == @ZADDRESS and ZDATE == @CALLDATE and abs(ZDURATION - @ZDURATION) <= 0.5";
 
                             sqliteCommand.Parameters.AddWithValue("@ZADDRESS", resultCallHistory.Address);
-                            sqliteCommand.Parameters.AddWithValue("@CALLDATE", resultCallHistory.Date);
+                            sqliteCommand.Parameters.AddWithValue("@CALLDATE", resultCallHistory.OriginalDate);
                             sqliteCommand.Parameters.AddWithValue("@ZDURATION", resultCallHistory.Duration);
 
                             // Call Prepare after setting the Commandtext and Parameters.

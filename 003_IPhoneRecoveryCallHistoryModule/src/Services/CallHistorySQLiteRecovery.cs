@@ -64,11 +64,10 @@ namespace IPhoneRecovery.CallHistoryModule.Services
                         var sqliteCommand = new SQLiteCommand(sqliteConnection))
                         {
                             sqliteCommand.Parameters.AddWithValue("@ADDRESS", resultCallHistory.Address);
-                            sqliteCommand.Parameters.AddWithValue("@CALLDATE", resultCallHistory.Date);
+                            sqliteCommand.Parameters.AddWithValue("@CALLDATE", resultCallHistory.OriginalDate);
                             sqliteCommand.Parameters.AddWithValue("@DURATION", resultCallHistory.Duration);
 
-                            // The date is compared by the CallDate alias against the formatted
-                            // string the model holds, not the raw column value.
+                            // The raw column value is compared with the raw date the record held.
                             const string strSQLQuery = "SELECT ROWID, address, [date] AS CallDate, duration, flags, id, country_code, network_code FROM call WHERE address == @ADDRESS and CallDate == @CALLDATE and duration == @DURATION";
 
 

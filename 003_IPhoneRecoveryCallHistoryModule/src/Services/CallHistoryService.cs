@@ -584,7 +584,7 @@ namespace IPhoneRecovery.CallHistoryModule.Services
         // Return the group of the module in the scan report (Personal Info / Input-Output)
         public RecoveryGroup RecoveryGroup()
         {
-            return RecoveryGroup.PersonalInfo;
+            return Infrastructure.Services.RecoveryGroup.PersonalInfo;
         }
 
         /// <summary>

@@ -303,8 +303,8 @@ namespace IPhoneRecovery.ContactsModule.ContactsList
             listViewTextInlines.Add(tagHyperlink);
         }
         /// <summary>
-        /// Logs a buy event by license mode, opens the family buy URL whatever the mode, then shows
-        /// the activate-or-upgrade dialog.
+        /// Logs a buy event by license mode, opens the link's URL, then shows the activate-or-upgrade
+        /// dialog.
         /// </summary>
         void Hyperlink_RequestNavigate(object sender, RequestNavigateEventArgs e)
         {
@@ -325,7 +325,7 @@ namespace IPhoneRecovery.ContactsModule.ContactsList
                 // event returns.
                 this.Dispatcher.BeginInvoke((Action)(() =>
                 {
-                    IPhoneRecovery.Util.HyperlinkUtils.ExecuteHyperlink(applicationConfigurationLoader.getApplicationConfiguration().FamBuyUrl);
+                    IPhoneRecovery.Util.HyperlinkUtils.ExecuteHyperlink(e.Uri != null ? e.Uri.AbsoluteUri : applicationConfigurationLoader.getApplicationConfiguration().FamBuyUrl);
                 }));
 
 

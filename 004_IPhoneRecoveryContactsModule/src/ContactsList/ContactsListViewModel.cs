@@ -123,7 +123,7 @@ namespace IPhoneRecovery.ContactsModule.ContactsList {
                 if (contactObject.Recovered)
                 {
                     if (contactObject.FullName.Contains(subfilter, StringComparison.OrdinalIgnoreCase)
-                        || contactObject.Organization.Contains(subfilter, StringComparison.OrdinalIgnoreCase)
+                        || (contactObject.Organization ?? string.Empty).Contains(subfilter, StringComparison.OrdinalIgnoreCase)
                         || contactObject.ContactNumbersText.Contains(subfilter, StringComparison.OrdinalIgnoreCase)
                         || contactObject.ContactEmailAddressesText.Contains(subfilter, StringComparison.OrdinalIgnoreCase)
                         || contactObject.ContactHomePagesText.Contains(subfilter, StringComparison.OrdinalIgnoreCase))
@@ -145,7 +145,7 @@ namespace IPhoneRecovery.ContactsModule.ContactsList {
                 // 4 is the length of "all+", so the remainder after the prefix is the search text.
                 string subfilter = Filter.Substring(Filter.IndexOf("all+") + 4);
                 if (contactObject.FullName.Contains(subfilter, StringComparison.OrdinalIgnoreCase)
-                    || contactObject.Organization.Contains(subfilter, StringComparison.OrdinalIgnoreCase)
+                    || (contactObject.Organization ?? string.Empty).Contains(subfilter, StringComparison.OrdinalIgnoreCase)
                     || contactObject.ContactNumbersText.Contains(subfilter, StringComparison.OrdinalIgnoreCase)
                     || contactObject.ContactEmailAddressesText.Contains(subfilter, StringComparison.OrdinalIgnoreCase)
                     || contactObject.ContactHomePagesText.Contains(subfilter, StringComparison.OrdinalIgnoreCase))

@@ -6,9 +6,10 @@ using System.Data.SQLite;
 namespace IPhoneRecovery.ContactsModule.Services
 {
     /// <summary>
-    /// Uses the full-search base recovery and keeps its results without a live-table check.
+    /// Uses the full-search base recovery with the GUID index finder and keeps its results without
+    /// a live-table check.
     /// </summary>
-    public class ContactABPersonAndMultiValueConnectionSQLiteRecovery:AbstractSQLiteRecoveryFullSearch<ContactABPersonAndMultiValueConnection>
+    public class ContactABPersonAndMultiValueConnectionSQLiteRecovery:AbstractSQLiteRecoveryContactABPersonAndMultiValueConnection<ContactABPersonAndMultiValueConnection>
     {
         public override void DoRecovery(string sqliteDatabaseFileFullPath,ref System.ComponentModel.BackgroundWorker sender)
         {

@@ -169,10 +169,9 @@ namespace IPhoneRecovery.ContactsModule.Services
                         contact.Birthday = value.ToString();
                         break;
                     }
-                    // This branch writes JobTitle values into Birthday.
                     if (attributesMapping.Name.Equals("JobTitle"))
                     {
-                        contact.Birthday = value.ToString();
+                        contact.JobTitle = value.ToString();
                         break;
                     }
 

@@ -263,7 +263,7 @@ namespace IPhoneRecovery.ContactsModule.Services
                                                          Department = reader.GetStringOrEmpty("Department"),
                                                          Note = reader.GetStringOrEmpty("Note"),
                                                          Prefix = reader.GetStringOrEmpty("Prefix"),
-                                                         Suffix = reader.GetStringOrEmpty("Sufix"),
+                                                         Suffix = reader.GetStringOrEmpty("Suffix"),
                                                          ExternalIdentifier = reader.GetStringOrEmpty("ExternalIdentifier"),
                                                          ExternalModificationTag =
                                                              reader.GetStringOrEmpty("ExternalModificationTag"),
@@ -440,12 +440,8 @@ namespace IPhoneRecovery.ContactsModule.Services
                             // recover images
                             var strImagesConn = ImagesConnectionString(ref device);
 
-                            // When the images database is missing, this return leaves the whole
-                            // method: the current contact and all later ones are not added, no
-                            // recovery runs, and no scan report entry is made.
-                            if (strImagesConn == null)
-                                return;
-
+                            // When the images database is missing, only the image step is skipped.
+                            if (strImagesConn != null)
                             using (var dbImagesConnection = new SQLiteConnection(strImagesConn))
                             {
                                 dbImagesConnection.Open();
@@ -504,7 +500,7 @@ namespace IPhoneRecovery.ContactsModule.Services
 
                                     imgCmd.Prepare();
 
-                                    cmd.Parameters.AddWithValue("@ContactRowID", contactRowId);
+                                    imgCmd.Parameters.AddWithValue("@ContactRowID", contactRowId);
 
                                     using (var readerImg = imgCmd.ExecuteReader())
                                     {
@@ -525,7 +521,7 @@ namespace IPhoneRecovery.ContactsModule.Services
                                                 // extracted backup folder, whereas thumbnails go to
                                                 // the backup location itself.
                                                 var fileNameNew =
-                                                    "ABFullSizeImage_Format_RecID_" + recid + "_RowID" + rowId + ".jpg";
+                                                    "ABFullSizeImage_Format_RecID_" + recid + "_RowID_" + rowId + ".jpg";
                                                 var applicationSettings = this.applicationConfigurationLoader.getApplicationConfiguration();
                                                 var extractedFolder = applicationSettings.ExtractedBackupFolder;
                                                 var result = Path.Combine(extractedFolder, fileNameNew);

@@ -89,8 +89,7 @@ namespace IPhoneRecovery.ContactsModule.Services
 
                         c.FirstName = lv.Items[i].SubItems[1].Text;
                         c.ContactNumbers = new List<ContactNumber>();
-                        // The recovered phone text is stored in Label.
-                        c.ContactNumbers.Add(new ContactNumber { Label = lv.Items[i].SubItems[2].Text });
+                        c.ContactNumbers.Add(new ContactNumber { Number = lv.Items[i].SubItems[2].Text });
                         TContacts.Add(c);
                     }
                 }

@@ -1,7 +1,6 @@
 using System;
 using System.ComponentModel;
 using System.Diagnostics.CodeAnalysis;
-using System.Windows.Controls.Primitives;
 using System.Xml.Serialization;
 using IPhoneRecovery.Models.Export;
 using IPhoneRecovery.Models.Properties;

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.Diagnostics.CodeAnalysis;
 using System.Security.Cryptography;
-using System.Windows;
 using System.Xml;
 using System.Xml.Serialization;
 using IPhoneRecovery.Models.Export;
@@ -11,7 +10,6 @@ using IPhoneRecovery.Models.Properties;
 using IPhoneRecovery.Util;
 using mbdbdump;
 using PhoneNumbers;
-using Color = System.Windows.Media.Color;
 
 namespace IPhoneRecovery.Models.Messages
 {

@@ -9,7 +9,7 @@ namespace IPhoneRecovery.DeviceManagement.Utils
 
 	using IPhoneRecovery.ApplicationSettings.Licence;
 	using IPhoneRecovery.ApplicationSettings.Common;
-	using IPhoneRecovery.Infrastructure.Updates.SoftwareUpdateService;
+	using static IPhoneRecovery.Infrastructure.Updates.SoftwareUpdateService;
 	using Microsoft.Practices.ServiceLocation;
 	using IPhoneRecovery.Util;
 
@@ -72,20 +72,8 @@ namespace IPhoneRecovery.DeviceManagement.Utils
 				}
 				else
 				{
-					// Has key but no internet connection, let's go with it for now and we will check later.
-					if (productNameAndActivationCode[0].Equals(eddProductER211E))
-					{
-						// er211e
-						return LicenseMode.FullEnterpriseER211E;
-					}
-					else
-					{
-						// er211
-						if (productNameAndActivationCode[0].Equals(eddProductER211))
-						{
-							return LicenseMode.ER211;
-						}
-					}
+					// Has key but no internet connection: a key that cannot be checked is refused.
+					Console.WriteLine("EDD licence not checked: no internet connection.");
 				}
 			}
 
@@ -108,7 +96,7 @@ namespace IPhoneRecovery.DeviceManagement.Utils
 				}
 			}
 
-			string downloadString = webClient.DownloadString(webApiUrl + "?" + reqparm);
+			string downloadString = webClient.DownloadString(webApiUrl + "&" + reqparm);
 			var jsonCheck = JsonConvert.DeserializeObject<EddActivation>(downloadString);
 
 			return jsonCheck;

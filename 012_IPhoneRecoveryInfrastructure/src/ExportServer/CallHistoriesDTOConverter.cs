@@ -1,6 +1,5 @@
 using IPhoneRecovery.Models.CallHistory;
 using IPhoneRecovery.Models.Contacts;
-using IPhoneRecovery.Models.SMS;
 using IPhoneRecovery.Util;
 using System;
 using System.Collections.Generic;

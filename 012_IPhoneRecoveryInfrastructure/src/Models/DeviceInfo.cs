@@ -380,7 +380,7 @@ namespace IPhoneRecovery.Infrastructure.Models
                 }
                 else
                 {
-                    DisplayName = DeviceConverter.ConvertDeviceTypeCode(IOSBackup.InfoPList.DeviceName);
+                    DisplayName = DeviceConverter.ConvertDeviceName(IOSBackup.InfoPList.DeviceName);
                 }
 
                 if (string.IsNullOrEmpty(IOSBackup.InfoPList.Iccid))
@@ -479,10 +479,8 @@ namespace IPhoneRecovery.Infrastructure.Models
                 }
 
                 DateTime d = IOSBackup.InfoPList.LastBackupDate;
-                // Uses a 12-hour clock with no AM/PM marker, so 14:30 and 02:30 show as the same
-                // text, e.g. "03-05-2014 02:30". The format also depends on the current culture's
-                // date separators.
-                BackupCreatedDate = IOSBackup.InfoPList.LastBackupDate.ToString("MM-dd-yyyy hh:mm");
+                // 24-hour clock and fixed separators, e.g. "03-05-2014 14:30".
+                BackupCreatedDate = IOSBackup.InfoPList.LastBackupDate.ToString("MM-dd-yyyy HH:mm", System.Globalization.CultureInfo.InvariantCulture);
             }
         }
 

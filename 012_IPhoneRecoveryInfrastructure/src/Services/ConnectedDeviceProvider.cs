@@ -470,7 +470,7 @@ namespace IPhoneRecovery.Infrastructure.Services
         #region CreatingBackupForConnectedDevice
         /// <summary>
         /// Runs on the worker thread. It sets e.Result only when regionsService.DeviceInfo is
-        /// present, and the completion handler casts that result.
+        /// present; the completion handler treats a missing result as a failed backup.
         /// </summary>
         private void creatingBackupForConnectedDevice_DoWork(object sender, DoWorkEventArgs e)
         {
@@ -580,7 +580,8 @@ namespace IPhoneRecovery.Infrastructure.Services
             // The countdown is only cosmetic and stops as soon as the worker ends, whatever the
             // outcome.
             timer.Stop();
-            DeviceOperationResult deviceOperationResult = (DeviceOperationResult)e.Result;
+            // A cancelled or faulted worker, or one that found no device, has no readable result: it counts as a failed backup.
+            DeviceOperationResult deviceOperationResult = (e.Cancelled || e.Error != null ? null : (DeviceOperationResult)e.Result) ?? new DeviceOperationResult { DeviceOperationResultType = DeviceOperationResultType.DeviceBackupFailed, ResultCode = -1 };
             
             // check if it is initiated for an encrypted iOS device
             // otherwise just display a progress bar
@@ -1027,7 +1028,7 @@ namespace IPhoneRecovery.Infrastructure.Services
             if (startIndex > 0)
                 startIndex = startIndex + 3;
             int endIndex = message.LastIndexOf(") (MBErrorDomain/105)");
-            if (endIndex > 0)
+            if (startIndex > 0 && endIndex > startIndex)
             {
                 String extractedSpace = message.Substring(startIndex, endIndex - startIndex);
 

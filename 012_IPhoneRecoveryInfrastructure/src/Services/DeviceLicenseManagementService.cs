@@ -1,5 +1,4 @@
 using System.Diagnostics;
-using IPhoneRecovery.Infrastructure.Commands;
 using IPhoneRecovery.Util.Alerts;
 
 namespace IPhoneRecovery.Infrastructure.Services

@@ -497,7 +497,7 @@ namespace IPhoneRecovery.Infrastructure.Services
                         using (var cmd = m_dbConnection.CreateCommand())
                         {
                             cmd.CommandText = "INSERT INTO ApiUser(EmailAddress,Guid,Name) VALUES (@EmailAddress, @Guid,@Name)";
-                            cmd.Parameters.AddWithValue("@EmailAddress", CryptorEngine.Encrypt(user.EmailAddress, true));
+                            cmd.Parameters.AddWithValue("@EmailAddress", CryptorEngine.Encrypt(user.EmailAddress.ToLower(), true));
                             cmd.Parameters.AddWithValue("@Guid", CryptorEngine.Encrypt(user.Id, true));
                             cmd.Parameters.AddWithValue("@Name", CryptorEngine.Encrypt(user.Name, true));
                             cmd.ExecuteNonQuery();

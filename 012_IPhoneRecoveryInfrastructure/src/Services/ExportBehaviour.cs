@@ -2,6 +2,7 @@ namespace IPhoneRecovery.Infrastructure.Services
 {
     using Microsoft.Windows.Controls;
     using System.Windows;
+    using System.Windows.Controls;
 
     public class ExportBehaviour
     {

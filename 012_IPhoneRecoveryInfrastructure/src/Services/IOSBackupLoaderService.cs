@@ -144,7 +144,7 @@ namespace IPhoneRecovery.Infrastructure.Services
                         iOSBackup.SnapshotDirectoryInfo = snapshotFileInfo;
                         iOSBackup.IsSnapshot = true;
                         iOSBackup.InfoPList = new InfoPList();
-                        iOSBackup.InfoPList.LastBackupDate = date;
+                        infoPList.LastBackupDate = date;
                     }
                     else
                         return null;
@@ -163,8 +163,7 @@ namespace IPhoneRecovery.Infrastructure.Services
             {
                 iOSBackup.InitializeFromManifestPlist();
             }
-            // Overwrites the InfoPList set in the snapshot branch, so the snapshot's date
-            // assignment does not survive to the returned object.
+            // Replaces the InfoPList set in the snapshot branch; infoPList carries the snapshot's date.
             iOSBackup.InfoPList = infoPList;
 
 
@@ -302,8 +301,7 @@ namespace IPhoneRecovery.Infrastructure.Services
                 {
                     iOSApp.Files.Add(index.ToString());
                 }
-                // Assigned rather than summed, so only the last domain's total is kept.
-                iOSApp.FilesLength = files.FilesLength;
+                iOSApp.FilesLength += files.FilesLength;
             }
 
         }

@@ -2,7 +2,6 @@ using System.CodeDom;
 using System.ComponentModel;
 using IPhoneRecovery.Models;
 using IPhoneRecovery.Models.ITunesBackups;
-using System.Runtime.Remoting.Messaging;
 
 namespace IPhoneRecovery.Infrastructure.Services
 {

@@ -25,8 +25,10 @@ namespace IPhoneRecovery.Infrastructure.Services
         ///     twos-complement integer.
         ///   + If the value is 5, then the datatype is big-endian 48-bit
         ///     twos-complement integer.
-        ///   + If the value is 6 or 7, then the datatype is big-endian
+        ///   + If the value is 6, then the datatype is big-endian
         ///     64-bit twos-complement integer.
+        ///   + If the value is 7, then the datatype is a big-endian IEEE
+        ///     64-bit floating point number.
         ///   + If the value is 8 then the datatype is the integer 0.
         ///   + If the value is 9 then the datatype is the integer 1.
         ///   + If the value is 10 or 11 then the serial type is invalid.
@@ -54,7 +56,7 @@ namespace IPhoneRecovery.Infrastructure.Services
         public const int INT24 = 3;
         public const int INT32 = 4;
         public const int INT48 = 5;
-        public const int INT64 = 4;
+        public const int INT64 = 6;
         public const int FLOAT = 7;
         /// <summary>
         /// Serial types 8 and 9 store no payload. The value is implied by the type itself.

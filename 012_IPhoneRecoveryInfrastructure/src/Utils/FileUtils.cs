@@ -34,7 +34,7 @@ namespace IPhoneRecovery.Infrastructure.Utils
         {
             bool allow = false;
             bool deny = false;
-            DirectorySecurity acl = Directory.GetAccessControl(path);
+            DirectorySecurity acl = new DirectoryInfo(path).GetAccessControl();
             if (acl == null)
                 return false;
             AuthorizationRuleCollection arc = acl.GetAccessRules(true, true, typeof (SecurityIdentifier));

@@ -2,18 +2,32 @@ namespace IPhoneRecovery.Infrastructure.Views
 {
     /// <summary>
     /// The pages of the export-to-device wizard, followed by the connection states shown between
-    /// them.
+    /// them. The names the senders use and the names the wizard window handles are aliases of one
+    /// value each.
     /// </summary>
     public enum ExportToDeviceGuiOperationState
     {
         FirstStep,
         SecondStep,
         ThirdStep,
-        FourthStep,
+        // The provider sends FourthStep when the device is ready: the window's ThirdStep page runs the export.
+        FourthStep = ThirdStep,
         FifthStep,
         ConnectDeviceStep,
         TrustDeviceStep,
         SwNotInstalled,
-        DeviceIsConnecting
+        DeviceIsConnecting,
+        SecondStepBegin,
+        SecondStepEnd,
+        ExportDone,
+        DeviceIsNotConnected = ConnectDeviceStep,
+        TrustComputer = TrustDeviceStep,
+        DeviceSwNotInstalled = SwNotInstalled,
+        ExportCompleted = ExportDone,
+        ExportingOptionsPhoneData = SecondStepEnd,
+        Second = SecondStepEnd,
+        ExportMessagesAndNotesClickedOrRecoverClickedAndNoUnitySocketFileFound = SecondStepBegin,
+        // Back from the trust page returns to the export options.
+        HavePairedDeviceButWithDifferentPairingGuidId = SecondStepEnd
     }
 }

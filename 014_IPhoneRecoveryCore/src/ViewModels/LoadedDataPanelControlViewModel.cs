@@ -1,7 +1,6 @@
 namespace IPhoneRecovery.Core.ViewModels
 {
     using IPhoneRecovery.Infrastructure.Common;
-    using IPhoneRecovery.Infrastructure.Support;
     using IPhoneRecovery.Infrastructure.ViewModels;
     using IPhoneRecovery.Infrastructure.Views;
 

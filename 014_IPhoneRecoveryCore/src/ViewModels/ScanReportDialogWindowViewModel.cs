@@ -2,7 +2,6 @@ namespace IPhoneRecovery.Core.ViewModels
 {
     using System.Collections.ObjectModel;
     using IPhoneRecovery.Infrastructure.Common;
-    using IPhoneRecovery.Infrastructure.Support;
     using IPhoneRecovery.Infrastructure.ViewModels;
     using IPhoneRecovery.Infrastructure.Views;
     using IPhoneRecovery.Models.ReportInfo;

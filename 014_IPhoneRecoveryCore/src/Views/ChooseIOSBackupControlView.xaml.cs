@@ -20,10 +20,8 @@ using Microsoft.Win32;
 using System.IO;
 using IPhoneRecovery.Util;
 using System.Collections.Generic;
-using IPhoneRecovery.DeviceLicenseManagement.ViewModels;
 using IPhoneRecovery.Infrastructure.Models;
 using System.Reflection;
-using IPhoneRecovery.DeviceLicenseManagement.Views;
 
 namespace IPhoneRecovery.Core.Views
 {
@@ -216,8 +214,9 @@ namespace IPhoneRecovery.Core.Views
                         }
                         // A duplicate needs both DeviceId and BackupLocation to match, compared
                         // ordinally. The same device in a different backup folder is therefore not
-                        // a duplicate. Entries with an empty id or location never match.
-                        var devicesInSQLdb = deviceManager.GetDevices(false);
+                        // a duplicate. Entries with an empty id or location never match. The
+                        // listed backups carry their location; the device database does not.
+                        var devicesInSQLdb = Model.DeviceInfoItems;
                         bool isAlreadyInBd = false;
                         foreach (var deviceMatch in devicesInSQLdb)
                         {

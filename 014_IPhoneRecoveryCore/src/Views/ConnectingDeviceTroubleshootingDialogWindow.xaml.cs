@@ -6,7 +6,6 @@ using IPhoneRecovery.ApplicationSettings.Common.Applications;
 using IPhoneRecovery.ApplicationSettings.Common.Applications.TxtFileGeneric;
 using IPhoneRecovery.Infrastructure.Services;
 using IPhoneRecovery.Infrastructure.Views;
-using IPhoneRecovery.Resources;
 using IPhoneRecovery.Util;
 using Microsoft.Practices.Composite.Logging;
 using Microsoft.Practices.ServiceLocation;

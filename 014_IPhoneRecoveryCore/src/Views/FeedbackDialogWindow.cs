@@ -11,7 +11,6 @@ namespace IPhoneRecovery.Core.Views
     using Microsoft.Practices.ServiceLocation;
     using System.Net.Mail;
     using System.Net;
-    using IPhoneRecovery.Infrastructure.ApplicationService.Log;
     using IPhoneRecovery.Infrastructure.Utils;
     using Infrastructure.Views;
 

@@ -4,6 +4,7 @@ using System.Windows.Controls;
 using IPhoneRecovery.ApplicationSettings.Common;
 using IPhoneRecovery.Infrastructure.Services;
 using IPhoneRecovery.Infrastructure.Views;
+using IPhoneRecovery.Infrastructure.ViewModels;
 
 namespace IPhoneRecovery.Core.Views
 {

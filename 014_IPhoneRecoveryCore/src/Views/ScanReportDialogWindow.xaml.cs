@@ -8,6 +8,7 @@ using IPhoneRecovery.ApplicationSettings.Common;
 using IPhoneRecovery.ApplicationSettings.Licence;
 using IPhoneRecovery.Infrastructure.Services;
 using IPhoneRecovery.Infrastructure.Views;
+using IPhoneRecovery.Infrastructure.ViewModels;
 using IPhoneRecovery.Models.ReportInfo;
 using IPhoneRecovery.Util;
 using MixModes.Synergy.VisualFramework.Windows;

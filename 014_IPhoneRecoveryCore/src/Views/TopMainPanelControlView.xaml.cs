@@ -3,6 +3,7 @@ using System.Windows;
 using System.Windows.Controls;
 using IPhoneRecovery.ApplicationSettings.Common;
 using IPhoneRecovery.Infrastructure.Views;
+using IPhoneRecovery.Infrastructure.ViewModels;
 
 namespace IPhoneRecovery.Core.Views
 {

@@ -1,0 +1,6 @@
+namespace IPhoneRecovery.DeviceManagement.Views
+{
+    public interface IReactivationView
+    {
+    }
+}

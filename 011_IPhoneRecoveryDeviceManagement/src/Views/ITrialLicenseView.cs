@@ -1,0 +1,7 @@
+namespace IPhoneRecovery.DeviceManagement.Views
+{
+    public interface ITrialLicenseView
+    {
+        void HideFreeTrialButton();
+    }
+}

@@ -1,0 +1,6 @@
+namespace IPhoneRecovery.Infrastructure.Views
+{
+    public interface IFirstExportToDeviceView
+    {
+    }
+}

@@ -1,0 +1,18 @@
+using System;
+using System.Text;
+
+namespace IPhoneRecovery.Util
+{
+    public static class Base64Utils
+    {
+        /// <summary>
+        /// Base64 back to text: UTF-8 for text written on Linux/macOS (the device, iTunes for Mac),
+        /// UTF-16 for text written by Windows.
+        /// </summary>
+        public static string DecodeFrom64(string encodedData, bool isLinuxBase)
+        {
+            byte[] data = Convert.FromBase64String(encodedData);
+            return (isLinuxBase ? Encoding.UTF8 : Encoding.Unicode).GetString(data);
+        }
+    }
+}
