@@ -113,6 +113,7 @@ namespace IPhoneRecovery.Core
 
         private void InitRecoveryModules()
         {
+            SqLiteTableSignatures = AbstractSQLiteRecovery<IRecoveryObject>.SqLiteTableSignatures;
             // The order here is the order in which categories are scanned and in which progress
             // advances.
             recoveryModules.Add(serviceLocator.GetInstance<IDcmiService>());

@@ -25,8 +25,8 @@ namespace IPhoneRecovery.Decryptor
             if (data == null)
                 return;
 
-            // Tag (4 chars), big-endian length, value. The first UUID/WRAP belong to the bag,
-            // each later UUID opens a class key.
+            // Tag (4 chars), big-endian length, value. Tags before the second UUID belong to the bag;
+            // each UUID after that opens a class key.
             Dictionary<string, byte[]> classKey = null;
             for (int pos = 0; pos + 8 <= data.Length;)
             {

@@ -228,8 +228,9 @@ namespace IPhoneRecovery.CalendarsModule.Services
                             };
                             if (device.IosMajorProductVersion > 4)
                             {
-                                appointment.LocationLatitude = regularReader.GetInt64OrNull("latitude");
-                                appointment.LocationLongitude = regularReader.GetInt64OrNull("longitude");
+                                // The columns are REAL: read as double, kept as whole degrees.
+                                appointment.LocationLatitude = (long?)regularReader.GetDoubleOrNull("latitude");
+                                appointment.LocationLongitude = (long?)regularReader.GetDoubleOrNull("longitude");
                             }
                             
 

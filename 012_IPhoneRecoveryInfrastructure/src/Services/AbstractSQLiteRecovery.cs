@@ -23,6 +23,13 @@ namespace IPhoneRecovery.Infrastructure.Services
         private Encoding textEncoding = Encoding.UTF8;
 
         /// <summary>
+        /// TablePatterns parsed, and for which list.
+        /// </summary>
+        private List<List<int[]>> patternHeaders;
+
+        private List<SQLiteSignature.TablePattern> patternHeadersSource;
+
+        /// <summary>
         /// The signatures shipped with this assembly; the same instance for every T.
         /// </summary>
         public static SQLiteTableSignatures SqLiteTableSignatures
@@ -86,12 +93,19 @@ namespace IPhoneRecovery.Infrastructure.Services
         /// </summary>
         public virtual SQLiteTableHeaderInfo FindSQLiteTableHeader(byte[] data, long offsetFromStart)
         {
-            List<List<int[]>> patterns = TablePatterns.Select(p => p.Header()).ToList();
+            if (patternHeadersSource != TablePatterns)
+            {
+                patternHeaders = TablePatterns.Select(p => p.Header()).ToList();
+                patternHeadersSource = TablePatterns;
+            }
+
+            List<List<int[]>> patterns = patternHeaders;
+            int[] longestFirst = Enumerable.Range(0, patterns.Count).OrderByDescending(i => patterns[i].Count).ToArray();
             for (long q = offsetFromStart; q < data.Length + 4 && !Sender.CancellationPending; q++)
             {
                 // A freed cell at q - 4 is taken only when no intact header starts up to its serial types.
                 SQLiteTableHeaderInfo info = (q < data.Length ? HeaderAt(data, q, patterns) : null)
-                    ?? (q - 4 >= offsetFromStart ? FreedCellHeaderAt(data, q - 4, patterns) : null);
+                    ?? (q - 4 >= offsetFromStart ? FreedCellHeaderAt(data, q - 4, patterns, longestFirst) : null);
                 if (info != null)
                 {
                     return info;
@@ -319,20 +333,21 @@ namespace IPhoneRecovery.Infrastructure.Services
         /// </summary>
         private static List<long[]> MatchSerialTypes(byte[] data, long position, List<int[]> pattern, int firstColumn, long end)
         {
-            var header = new List<long[]>();
+            List<long[]> header = null;
             for (int column = firstColumn; column < pattern.Count; column++)
             {
-                long[] serialType = ReadVarInt(data, position);
-                if (serialType == null || (end != -1 && position + serialType[1] > end) || !Accepts(pattern[column], serialType[0]))
+                int length = ReadVarInt(data, position, out long serialType);
+                if (length == 0 || (end != -1 && position + length > end) || !Accepts(pattern[column], serialType))
                 {
                     return null;
                 }
 
-                header.Add(serialType);
-                position += serialType[1];
+                header = header ?? new List<long[]>();
+                header.Add(new[] { serialType, length });
+                position += length;
             }
 
-            return end == -1 || position == end ? header : null;
+            return end == -1 || position == end ? header ?? new List<long[]>() : null;
         }
 
         private static bool Accepts(int[] codes, long serialType)
@@ -357,19 +372,19 @@ namespace IPhoneRecovery.Infrastructure.Services
         /// </summary>
         private SQLiteTableHeaderInfo HeaderAt(byte[] data, long q, List<List<int[]>> patterns)
         {
-            long[] headerSize = ReadVarInt(data, q);
-            if (headerSize == null || headerSize[0] < 2 || q + headerSize[0] > data.Length)
+            int length = ReadVarInt(data, q, out long headerSize);
+            if (length == 0 || headerSize < 2 || q + headerSize > data.Length)
             {
                 return null;
             }
 
             for (int i = 0; i < patterns.Count; i++)
             {
-                List<long[]> header = MatchSerialTypes(data, q + headerSize[1], patterns[i], 0, q + headerSize[0]);
+                List<long[]> header = MatchSerialTypes(data, q + length, patterns[i], 0, q + headerSize);
                 if (header != null)
                 {
-                    long payload = RecordEnd(q + headerSize[1], header) - q;
-                    return new SQLiteTableHeaderInfo { Valid = true, HeaderStartIndex = q + headerSize[1], Header = header, TablePattern = TablePatterns[i], RowId = RowIdBefore(data, q, payload) };
+                    long payload = RecordEnd(q + length, header) - q;
+                    return new SQLiteTableHeaderInfo { Valid = true, HeaderStartIndex = q + length, Header = header, TablePattern = TablePatterns[i], RowId = RowIdBefore(data, q, payload) };
                 }
             }
 
@@ -382,7 +397,7 @@ namespace IPhoneRecovery.Infrastructure.Services
         /// type of its INTEGER PRIMARY KEY too. Its record (the longest pattern first) must end where
         /// that freeblock or the area ends, or where the next freed or intact cell of the block starts.
         /// </summary>
-        private SQLiteTableHeaderInfo FreedCellHeaderAt(byte[] data, long q, List<List<int[]>> patterns)
+        private SQLiteTableHeaderInfo FreedCellHeaderAt(byte[] data, long q, List<List<int[]>> patterns, int[] longestFirst)
         {
             if (q + 4 >= data.Length)
             {
@@ -396,11 +411,12 @@ namespace IPhoneRecovery.Infrastructure.Services
                 return null;
             }
 
-            foreach (int i in Enumerable.Range(0, patterns.Count).OrderByDescending(i => patterns[i].Count))
+            foreach (int i in longestFirst)
             {
                 for (int lost = 0; lost < 2; lost++)
                 {
-                    List<long[]> header = lost == 0 || patterns[i][0].Contains(0) ? MatchSerialTypes(data, q + 4, patterns[i], lost, -1) : null;
+                    List<long[]> header = q + 4 + patterns[i].Count - lost <= blockEnd && (lost == 0 || Array.IndexOf(patterns[i][0], 0) >= 0)
+                        ? MatchSerialTypes(data, q + 4, patterns[i], lost, -1) : null;
                     if (header == null)
                     {
                         continue;
@@ -412,7 +428,7 @@ namespace IPhoneRecovery.Infrastructure.Services
                     }
 
                     long end = RecordEnd(q + 4 - lost, header);
-                    if (end == blockEnd || end == data.Length || (end < blockEnd
+                    if (end == blockEnd || (end < blockEnd && end == data.Length) || (end < blockEnd
                         && ((end + 4 <= data.Length && end + ReadBigEndian(data, end + 2, 2) == blockEnd)
                             || IntactCellAt(data, end, patterns))))
                     {
@@ -430,10 +446,11 @@ namespace IPhoneRecovery.Infrastructure.Services
         /// </summary>
         private bool IntactCellAt(byte[] data, long cell, List<List<int[]>> patterns)
         {
-            long[] payload = ReadVarInt(data, cell);
-            long[] rowId = payload == null ? null : ReadVarInt(data, cell + payload[1]);
-            SQLiteTableHeaderInfo next = rowId == null ? null : HeaderAt(data, cell + payload[1] + rowId[1], patterns);
-            return next != null && next.RowId == rowId[0] && rowId[0] != 0;
+            int payloadLength = ReadVarInt(data, cell, out long payload);
+            long rowId = 0;
+            int rowIdLength = payloadLength == 0 ? 0 : ReadVarInt(data, cell + payloadLength, out rowId);
+            SQLiteTableHeaderInfo next = rowIdLength == 0 ? null : HeaderAt(data, cell + payloadLength + rowIdLength, patterns);
+            return next != null && next.RowId == rowId && rowId != 0;
         }
 
         /// <summary>
@@ -446,11 +463,11 @@ namespace IPhoneRecovery.Infrastructure.Services
             {
                 for (int payloadLength = 1; payloadLength <= 3 && headerSizeIndex - rowIdLength - payloadLength >= 0; payloadLength++)
                 {
-                    long[] rowId = ReadVarInt(data, headerSizeIndex - rowIdLength);
-                    long[] payloadSize = ReadVarInt(data, headerSizeIndex - rowIdLength - payloadLength);
-                    if (rowId[1] == rowIdLength && payloadSize[1] == payloadLength && payloadSize[0] == payload)
+                    if (ReadVarInt(data, headerSizeIndex - rowIdLength, out long rowId) == rowIdLength
+                        && ReadVarInt(data, headerSizeIndex - rowIdLength - payloadLength, out long payloadSize) == payloadLength
+                        && payloadSize == payload)
                     {
-                        return rowId[0];
+                        return rowId;
                     }
                 }
             }
@@ -459,27 +476,28 @@ namespace IPhoneRecovery.Infrastructure.Services
         }
 
         /// <summary>
-        /// SQLite varint at position: {value, length}, or null when it runs past the data.
+        /// SQLite varint at position: its length, or 0 when it runs past the data.
         /// </summary>
-        private static long[] ReadVarInt(byte[] data, long position)
+        private static int ReadVarInt(byte[] data, long position, out long value)
         {
-            long value = 0;
+            value = 0;
             for (int i = 0; i < 9 && position + i < data.Length; i++)
             {
                 byte b = data[position + i];
                 if (i == 8)
                 {
-                    return new[] { (value << 8) | b, 9L };
+                    value = (value << 8) | b;
+                    return 9;
                 }
 
                 value = (value << 7) | (b & 0x7FL);
                 if ((b & 0x80) == 0)
                 {
-                    return new[] { value, i + 1L };
+                    return i + 1;
                 }
             }
 
-            return null;
+            return 0;
         }
 
         private static long ReadBigEndian(byte[] data, long position, int length)

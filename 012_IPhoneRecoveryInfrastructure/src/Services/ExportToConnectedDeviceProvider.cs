@@ -23,6 +23,11 @@ namespace IPhoneRecovery.Infrastructure.Services
     public class ExportToConnectedDeviceProvider : IExportToConnectedDeviceProvider
     {
         /// <summary>
+        /// The companion app whose folder on the target device receives the export.
+        /// </summary>
+        public const string ExportAppId = "74Y2QYH7DF";
+
+        /// <summary>
         /// Returns the byte length of the device plist. A value above zero is the only sign the
         /// code treats as a device being present.
         /// </summary>
@@ -175,7 +180,7 @@ namespace IPhoneRecovery.Infrastructure.Services
                     var exportToDeviceView = ServiceLocator.Current.GetInstance<IExportToDeviceMainWindow>();
                     // This uses the DeviceId stored by the last DoWork parse. The app id is passed
                     // through unchanged.
-                    uint appIsAccessible = TestIfAppFolderIsAccessible(regionsService.DeviceInfo.DeviceId, "74Y2QYH7DF");
+                    uint appIsAccessible = TestIfAppFolderIsAccessible(regionsService.DeviceInfo.DeviceId, ExportAppId);
                     if (appIsAccessible == 0)
                     {
                         currentGuiOperationState = ExportToDeviceGuiOperationState.FourthStep;

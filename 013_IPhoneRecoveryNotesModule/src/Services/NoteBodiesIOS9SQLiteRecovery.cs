@@ -184,6 +184,26 @@ namespace IPhoneRecovery.NotesModule.Services
                 }
             }
             base.DoRecovery(sqliteDatabaseFileFullPath, ref sender);
+
+            // Keeps the bodies whose note has no live body left.
+            using (var connection = new System.Data.SQLite.SQLiteConnection(connectionString))
+            {
+                connection.Open();
+                foreach (var noteBody in Recovered)
+                {
+                    using (var filterCommand = new System.Data.SQLite.SQLiteCommand("SELECT Z_PK FROM ZICNOTEDATA WHERE ZNOTE=@ZNOTE", connection))
+                    {
+                        filterCommand.Parameters.AddWithValue("@ZNOTE", noteBody.Owner);
+                        using (var filterReader = filterCommand.ExecuteReader())
+                        {
+                            if (!filterReader.Read())
+                            {
+                                RecoveredFiltered.Add(noteBody);
+                            }
+                        }
+                    }
+                }
+            }
         }
 
         public override void FillModel(long columnIndex, object value, ref NoteBody noteBody, SQLiteSignature.TablePattern tablePattern)
@@ -205,7 +225,7 @@ namespace IPhoneRecovery.NotesModule.Services
                         break;
                     }
 
-                    var data = Encoding.UTF8.GetBytes(value.ToString());
+                    var data = (byte[])value;
                     // Payloads of 20 bytes or fewer are skipped without being decompressed.
                     if (data == null || data.Length <= 20)
                     {

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.Data.SQLite;
 using System.IO;
+using System.Linq;
 using System.Windows;
 using System.Windows.Media.Imaging;
 using IPhoneRecovery.ApplicationSettings.Common;
@@ -39,17 +40,20 @@ namespace IPhoneRecovery.NotesModule.Services
         private IApplicationSettings applicationSettings;
         private IRegionsService regionsService;
         private readonly IDeviceLicenseManagementService deviceLicenseManagementService;
-        private NoteBodiesSQLiteRecovery recoveryNoteBodies = new NoteBodiesSQLiteRecovery();
+        /// <summary>
+        /// The iOS 9 notes database. Deleted note bodies are carved from it when the backup has it.
+        /// </summary>
+        private const string NoteStoreSqliteDbName = "4f98687d8ab0d6d1a371110e6b7300f6e465bef2";
+        private NoteBodiesIOS9SQLiteRecovery recoveryNoteBodies = new NoteBodiesIOS9SQLiteRecovery();
         private NotesSQLiteRecovery recoveryNotes = new NotesSQLiteRecovery();
         /// <summary>
         /// Counts every recovered note that is not already listed, including those past the display
-        /// limit of 5, so the report can show the total. Being a field, the count carries over
-        /// between calls on this instance.
+        /// limit of 5, so the report can show the total. Each scan starts it again at 0.
         /// </summary>
         private int recovered = 0;    //for non-Premium mode it is 5, for Premium - any number
         /// <summary>
-        /// Counts every row read, including those past the display limit of 20. It carries over
-        /// between calls like recovered.
+        /// Counts every row read, including those past the display limit of 20. It is reset like
+        /// recovered.
         /// </summary>
         private int retrieved = 0;        //for non-Premium mode it is 20, for Premium - any number
 
@@ -107,6 +111,8 @@ namespace IPhoneRecovery.NotesModule.Services
             INotesListViewModel model = Microsoft.Practices.ServiceLocation.ServiceLocator.Current.GetInstance<INotesListViewModel>();
             INotesButtonView button = (INotesButtonView)Microsoft.Practices.ServiceLocation.ServiceLocator.Current.GetInstance<INotesButtonView>();
             bool buttonEnabled = false;
+            retrieved = 0;
+            recovered = 0;
 
             string connectionNotesSqliteDataBase = ConnectionString(device);
 
@@ -206,7 +212,9 @@ namespace IPhoneRecovery.NotesModule.Services
             // stand.
             if (runRecoveryAlgorithm)
             {
-                recoveryNoteBodies.DoRecovery(ConnectionFileFullPath(ref device), ref sender);
+                string noteStore = Path.Combine(device.BackupLocation, NoteStoreSqliteDbName);
+                if (File.Exists(noteStore))
+                    recoveryNoteBodies.DoRecovery(noteStore, ref sender);
                 recoveryNotes.DoRecovery(ConnectionFileFullPath(ref device), ref sender);
             }            
 
@@ -233,13 +241,15 @@ namespace IPhoneRecovery.NotesModule.Services
             }
 
             // Bodies left unmatched become notes of their own. They are added to the notes list,
-            // not to the list being enumerated.
-            foreach (NoteBody noteBody in recoveryNoteBodies.RecoveredFiltered)
+            // not to the list being enumerated, and leave the bodies so a later pass does not add
+            // them again.
+            foreach (NoteBody noteBody in recoveryNoteBodies.RecoveredFiltered.ToList())
             {
                 if (sender.CancellationPending)
                     break;
                 
                 recoveryNotes.RecoveredFiltered.Add(noteBody.ParseContentToGetNote());
+                recoveryNoteBodies.RecoveredFiltered.Remove(noteBody);
             }
                 
             
@@ -354,12 +364,11 @@ namespace IPhoneRecovery.NotesModule.Services
 
         public RecoveryGroup RecoveryGroup()
         {
-            return RecoveryGroup.SQLiteRecovery;
+            return Infrastructure.Services.RecoveryGroup.SQLiteRecovery;
         }
 
         /// <summary>
-        /// Empties the shared list and the selection. The retrieved and recovered counters are not
-        /// reset.
+        /// Empties the shared list and the selection. The counters are reset when a scan starts.
         /// </summary>
         public void ClearViewModel()
         {

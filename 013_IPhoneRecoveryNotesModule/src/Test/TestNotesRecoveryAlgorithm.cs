@@ -23,7 +23,7 @@ namespace IPhoneRecovery.NotesModule.Test {
 
             // Bodies are recovered first so each recovered note can be matched to its body by id
             // below.
-            NoteBodiesSQLiteRecovery recoveryNoteBodies = new NoteBodiesSQLiteRecovery();
+            NoteBodiesIOS9SQLiteRecovery recoveryNoteBodies = new NoteBodiesIOS9SQLiteRecovery();
             BackgroundWorker baseWorkerDoSyncDel = new BackgroundWorker();
 
             recoveryNoteBodies.DoRecovery(ConnectionString(), ref baseWorkerDoSyncDel);

@@ -108,21 +108,23 @@ namespace IPhoneRecovery.Tests.Modules.ContactsCallsCalendars
         [Fact]
         public void CallCarversReportDeletedCallsButNotOldCopiesOfLiveOnes()
         {
-            // The first rows are rewritten with a longer country code: their old copies stay in
-            // free space with the same address, raw date and duration as the live rows.
+            // The first row is rewritten with a longer country code: its old copy stays in free
+            // space with the same address, raw date and duration as the live row.
             string oldPath = Database("WirelessDomain-Library/CallHistory/call_history.db",
                 "CREATE TABLE call (ROWID INTEGER PRIMARY KEY AUTOINCREMENT, address TEXT, date INTEGER, duration INTEGER, flags INTEGER, id INTEGER, name TEXT, country_code TEXT, network_code TEXT, read INTEGER)",
                 "INSERT INTO call (address, date, duration, flags, id, country_code, network_code, read) VALUES ('5550100', 1400000000, 65, 5, -1, 'us', '310', 1)",
+                "INSERT INTO call (address, date, duration, flags, id, country_code, network_code, read) VALUES ('5550150', 1400000200, 40, 5, -1, 'us', '310', 1)",
                 "INSERT INTO call (address, date, duration, flags, id, country_code, network_code, read) VALUES ('5550199', 1400000500, 12, 4, -1, 'us', '310', 1)",
                 "UPDATE call SET country_code = 'united states' WHERE ROWID = 1",
-                "DELETE FROM call WHERE ROWID = 2");
+                "DELETE FROM call WHERE ROWID = 3");
             string newPath = Database("HomeDomain-Library/CallHistoryDB/CallHistory.storedata",
                 "CREATE TABLE ZCALLRECORD (Z_PK INTEGER PRIMARY KEY, Z_ENT INTEGER, Z_OPT INTEGER, ZANSWERED INTEGER, ZCALLTYPE INTEGER, ZDISCONNECTED_CAUSE INTEGER, ZFACE_TIME_DATA INTEGER, " +
                 "ZNUMBER_AVAILABILITY INTEGER, ZORIGINATED INTEGER, ZREAD INTEGER, ZDATE TIMESTAMP, ZDURATION FLOAT, ZADDRESS VARCHAR, ZDEVICE_ID VARCHAR, ZISO_COUNTRY_CODE VARCHAR, ZNAME VARCHAR, ZUNIQUE_ID VARCHAR)",
                 "INSERT INTO ZCALLRECORD (ZCALLTYPE, ZORIGINATED, ZDATE, ZDURATION, ZADDRESS, ZISO_COUNTRY_CODE) VALUES (1, 1, 420000000.25, 12.6, '5550100', 'us')",
+                "INSERT INTO ZCALLRECORD (ZCALLTYPE, ZORIGINATED, ZDATE, ZDURATION, ZADDRESS, ZISO_COUNTRY_CODE) VALUES (1, 1, 420000300.0, 5.2, '5550150', 'us')",
                 "INSERT INTO ZCALLRECORD (ZCALLTYPE, ZORIGINATED, ZDATE, ZDURATION, ZADDRESS, ZISO_COUNTRY_CODE) VALUES (1, 0, 420000900.5, 30.0, '5550177', 'us')",
                 "UPDATE ZCALLRECORD SET ZISO_COUNTRY_CODE = 'united states' WHERE Z_PK = 1",
-                "DELETE FROM ZCALLRECORD WHERE Z_PK = 2");
+                "DELETE FROM ZCALLRECORD WHERE Z_PK = 3");
 
             var service = Service<CallHistoryService>();
             var device = Device();
