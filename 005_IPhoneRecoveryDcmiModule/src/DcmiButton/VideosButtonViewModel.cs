@@ -11,7 +11,6 @@ using IPhoneRecovery.DcmiModule.DcmiList;
 using IPhoneRecovery.Infrastructure;
 using IPhoneRecovery.Infrastructure.Controls;
 using IPhoneRecovery.Infrastructure.Services;
-using IPhoneRecovery.Infrastructure.Settings;
 using IPhoneRecovery.Infrastructure.Views;
 using IPhoneRecovery.Util;
 using IPhoneRecovery.Models;

@@ -18,7 +18,6 @@ using IPhoneRecovery.DcmiModule.Models;
 using IPhoneRecovery.Infrastructure;
 using IPhoneRecovery.Infrastructure.Controls;
 using IPhoneRecovery.Infrastructure.Services;
-using IPhoneRecovery.Infrastructure.Settings;
 using IPhoneRecovery.Infrastructure.Views;
 using IPhoneRecovery.Models.Dashlane;
 using IPhoneRecovery.Util;

@@ -10,7 +10,6 @@ using IPhoneRecovery.ApplicationSettings;
 using IPhoneRecovery.ApplicationSettings.Common;
 using IPhoneRecovery.ApplicationSettings.Licence;
 using IPhoneRecovery.DcmiModule.Models;
-using IPhoneRecovery.Infrastructure.BrowseFolder;
 using IPhoneRecovery.Infrastructure.Common;
 using IPhoneRecovery.Infrastructure.Controls;
 using IPhoneRecovery.Infrastructure.Services;
@@ -91,6 +90,14 @@ namespace IPhoneRecovery.DcmiModule.DcmiList
                                 return false;
                         }
 
+                        return true;
+                }
+
+                /// <summary>
+                /// Videos are never restricted, unlike photos in FamilyEvaluation mode.
+                /// </summary>
+                public bool IsPhotoDisplayAllowed()
+                {
                         return true;
                 }
 

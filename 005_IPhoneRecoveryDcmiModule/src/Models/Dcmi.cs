@@ -110,13 +110,14 @@ namespace IPhoneRecovery.DcmiModule.Models
 
         /// <summary>
         /// Two entries match when ZFilename is equal, compared case-sensitively, and both files on
-        /// disk have the same byte length. The sizes are read from disk, so a missing file throws.
+        /// disk have the same byte length. A file missing on disk only matches another missing one.
         /// </summary>
         public bool IsEquals(Dcmi dcmi)
         {
             if (!dcmi.ZFilename.Equals(ZFilename))
                 return false;
-            if (new System.IO.FileInfo(DcmiPath).Length != new System.IO.FileInfo(dcmi.DcmiPath).Length)
+            FileInfo file = new FileInfo(DcmiPath), other = new FileInfo(dcmi.DcmiPath);
+            if (file.Exists != other.Exists || (file.Exists && file.Length != other.Length))
             {
                 return false;
             }

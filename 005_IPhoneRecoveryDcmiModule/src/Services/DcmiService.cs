@@ -113,9 +113,9 @@ namespace IPhoneRecovery.DcmiModule.Services
         /// </summary>
         void ExportPhotoVideos(ExportPhotosVideosEvent exportPhotosVideosEvent)
         {
-            // The folders read below are created by RecoverFromIOSBackup, so a scan must have run
-            // first. An empty or missing export directory exports nothing.
-            if (!String.IsNullOrEmpty(exportPhotosVideosEvent.ExportDirectoryFullname))
+            // The folders read below are created by RecoverFromIOSBackup: before a scan there is
+            // nothing to export. An empty or missing export directory exports nothing.
+            if (cameraRollPhotos != null && !String.IsNullOrEmpty(exportPhotosVideosEvent.ExportDirectoryFullname))
             {
                 DirectoryInfo rootDirectory = new DirectoryInfo(exportPhotosVideosEvent.ExportDirectoryFullname);
                 if (rootDirectory.Exists)
@@ -517,9 +517,9 @@ namespace IPhoneRecovery.DcmiModule.Services
 
                                 dcmi.DcmiName = dcmi.ZFilename;
 
-                                // Only IOS8 databases set Recovered from ZTRASHEDSTATE here; a
-                                // null column leaves it unchanged.
-                                if (typeOfDatabase.Equals(PhotoDbFileType.IOS8))
+                                // IOS8 and IOS83 databases set Recovered from ZTRASHEDSTATE here;
+                                // a null column leaves it unchanged.
+                                if (typeOfDatabase.Equals(PhotoDbFileType.IOS8) || typeOfDatabase.Equals(PhotoDbFileType.IOS83))
                                 {
                                     bool? trashedState = reader.GetBooleanOrNull("ZTRASHEDSTATE");
                                     if(trashedState.HasValue)
@@ -581,11 +581,11 @@ namespace IPhoneRecovery.DcmiModule.Services
                                         }
                                         else
                                         {
-                                            // Videos from any other directory are also placed in
-                                            // the Photo Stream videos folder.
+                                            // Videos from any other directory go to the App Videos
+                                            // folder.
                                             dcmi.DcmiPath = Path.Combine(device.BackupLocation, SHA1Util.SHA1HashStringForUTF8String(fileDomain + dcmi.ZDirecotry + "/" + dcmi.ZFilename));
                                             dcmi.DcmiThumbnailPath = ResolveThumbnailPath(typeOfDatabase, dcmi.ZFilename, dcmi.ZDirecotry, device.BackupLocation, true, dcmi.DcmiPath);
-                                            AddToFolderIfDoesNotExists(photoStreamVideos, dcmi, checkIfDcmiAlreadyExists);
+                                            AddToFolderIfDoesNotExists(appVideos, dcmi, checkIfDcmiAlreadyExists);
                                         }      
                                         // The flag is read and set on the dispatcher thread, so
                                         // the button is enabled once per scan however many videos
@@ -633,11 +633,11 @@ namespace IPhoneRecovery.DcmiModule.Services
                                         }
                                         else
                                         {
-                                            // Photos from any other directory go to the Photo
-                                            // Stream photos folder as well.
+                                            // Photos from any other directory go to the App Photos
+                                            // folder.
                                             dcmi.DcmiPath = Path.Combine(device.BackupLocation, SHA1Util.SHA1HashStringForUTF8String(fileDomain + dcmi.ZDirecotry + "/" + dcmi.ZFilename));
                                             dcmi.DcmiThumbnailPath = this.ResolveThumbnailPath(typeOfDatabase, dcmi.ZFilename, dcmi.ZDirecotry, device.BackupLocation, false, dcmi.DcmiPath);
-                                            AddToFolderIfDoesNotExists(photoStreamPhotos, dcmi, checkIfDcmiAlreadyExists);
+                                            AddToFolderIfDoesNotExists(appPhotos, dcmi, checkIfDcmiAlreadyExists);
                                         }
                                         regionsService.CurrentDispatcher.Invoke(() =>
                                         {
@@ -862,9 +862,11 @@ namespace IPhoneRecovery.DcmiModule.Services
                 appVideos = new DcmiFolder() { Name = "App Videos", IsVideosFolder = true };
                 modelPhotos.Folders.Add(cameraRollPhotos);
                 modelPhotos.Folders.Add(photoStreamPhotos);
+                modelPhotos.Folders.Add(appPhotos);
 
                 modelVideos.Folders.Add(cameraRollVideos);
                 modelVideos.Folders.Add(photoStreamVideos);
+                modelVideos.Folders.Add(appVideos);
             });
 
             regionsService.CurrentDispatcher.Invoke(() =>

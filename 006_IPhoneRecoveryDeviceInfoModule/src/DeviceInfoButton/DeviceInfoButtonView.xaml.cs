@@ -26,7 +26,7 @@ namespace IPhoneRecovery.DeviceInfoModule.DeviceInfoButton
         private IChangeSkinManager changeSkinManager;
 
         public DeviceInfoButtonView(IEventAggregator eventAggregator, IApplicationConfigurationLoader applicationConfigurationLoader,
-            IApplicationSettings applicationSettings, IChangeSkinManager changeSkinManager)
+            IApplicationSettings applicationSettings, IChangeSkinManager changeSkinManager, IRegionManager regionManager)
         {
             // Must be set before InitializeComponent, which raises Initialized, and that handler
             // passes the root control to changeSkinManager.
@@ -36,6 +36,7 @@ namespace IPhoneRecovery.DeviceInfoModule.DeviceInfoButton
             this.applicationConfigurationLoader = applicationConfigurationLoader;
             this.applicationSettings = applicationSettings;
             this.eventAggregator = eventAggregator;
+            this.regionManager = regionManager;
             baseButtonView = new BaseButtonView();
             string strValue = applicationConfigurationLoader.getApplicationConfiguration().StrRegistrySubKey;
             // Image names carry the configured subkey as a prefix, e.g. subkey "Foo" gives

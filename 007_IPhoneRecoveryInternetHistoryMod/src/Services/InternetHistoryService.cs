@@ -154,12 +154,10 @@ namespace IPhoneRecovery.InternetHistoryModule.Services
                                 internetHistoryEntry.LastVisitedDate = DateUtils.ConvertToString(double.Parse((historyEntry.SingleOrDefault(pair => pair.Key.ToString().StartsWith("lastVisitedDate")).Value != null)
                                                                                                                   ? historyEntry.SingleOrDefault(pair => pair.Key.ToString().StartsWith("lastVisitedDate")).Value.ToString()
                                                                                                                   : string.Empty, CultureInfo.InvariantCulture));
-                                // This parse uses the current culture. A missing count throws, and
-                                // a count above 32767 overflows a short, so either case drops the
-                                // entry.
-                                internetHistoryEntry.VisitCount = short.Parse((historyEntry.SingleOrDefault(pair => pair.Key.ToString().StartsWith("visitCount")).Value != null)
+                                // A missing count throws, so the entry is dropped.
+                                internetHistoryEntry.VisitCount = int.Parse((historyEntry.SingleOrDefault(pair => pair.Key.ToString().StartsWith("visitCount")).Value != null)
                                                                                   ? historyEntry.SingleOrDefault(pair => pair.Key.ToString().StartsWith("visitCount")).Value.ToString()
-                                                                                  : string.Empty);
+                                                                                  : string.Empty, CultureInfo.InvariantCulture);
 
                                     // Invoke is synchronous, so the worker waits and entries reach
                                     // the list in file order. The captured buttonEnabled flag
@@ -190,10 +188,10 @@ namespace IPhoneRecovery.InternetHistoryModule.Services
                         }
                 }
             }
-            else
+            else if (SourceFilesName(ref device).Length > 1)
             {
-                // This path is reached only when the property-list file is missing or empty.
-                // SourceFilesName returns a second name only for major version 7 or above.
+                // This path is reached only when the property-list file is missing or empty, and
+                // only for major version 7 or above, the one SourceFilesName gives a second name.
                 FileInfo historyDbFileInfo = new FileInfo(Path.Combine(device.BackupLocation, SourceFilesName(ref device)[1]));
                 if (historyDbFileInfo.Exists && historyDbFileInfo.Length > 0)
                 {

@@ -58,19 +58,19 @@ namespace BubbleTest
             DependencyProperty.Register("CornerRadius",
             typeof(int),
             typeof(Bubble),
-            new PropertyMetadata(null));
+            new PropertyMetadata(0));
 
         public static readonly DependencyProperty LeaderSizeProperty =
             DependencyProperty.Register("LeaderSize",
             typeof(int),
             typeof(Bubble),
-            new PropertyMetadata(null));
+            new PropertyMetadata(0));
 
         public static readonly DependencyProperty LeaderTopProperty =
             DependencyProperty.Register("LeaderTop",
             typeof(int),
             typeof(Bubble),
-            new PropertyMetadata(null));
+            new PropertyMetadata(0));
 
         /// <summary>
         /// Only a LeaderPosition change redraws straight away. Changes to CornerRadius, LeaderSize

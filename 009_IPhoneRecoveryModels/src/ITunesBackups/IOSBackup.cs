@@ -27,6 +27,8 @@ namespace IPhoneRecovery.Models.ITunesBackups
 
         public KeyBag KeyBag { get; set; }
 
+        public List<iPhoneApp> Apps { get; set; }
+
         /// <summary>
         /// Set from the manifest's IsEncrypted entry; false for a backup without a manifest.
         /// </summary>

@@ -81,7 +81,9 @@ namespace IPhoneRecovery.Infrastructure.Services
                         break;
                     }
 
-                    offset = Math.Max(Math.Max(AddRecord(area, info), info.HeaderStartIndex + 1), offset + 1);
+                    // Records may overlap: a cell written over the end of an older one.
+                    AddRecord(area, info);
+                    offset = Math.Max(info.HeaderStartIndex + 1, offset + 1);
                 }
             }
         }
@@ -224,9 +226,9 @@ namespace IPhoneRecovery.Infrastructure.Services
 
         /// <summary>
         /// Decodes the record body after info's header, fills a new item and adds it to Recovered
-        /// unless an equal one is there. Returns the end of the record, or -1 when it is no record.
+        /// unless an equal one is there.
         /// </summary>
-        private long AddRecord(byte[] data, SQLiteTableHeaderInfo info)
+        private void AddRecord(byte[] data, SQLiteTableHeaderInfo info)
         {
             long bodyStart = info.HeaderStartIndex + info.Header.Sum(h => h[1]);
             long position = bodyStart;
@@ -237,7 +239,7 @@ namespace IPhoneRecovery.Infrastructure.Services
                 long length = SerialTypeLength(serialType);
                 if (length < 0 || position < 0 || position + length > data.Length)
                 {
-                    return -1;
+                    return;
                 }
 
                 values[column] = ReadValue(data, position, serialType, length);
@@ -247,7 +249,7 @@ namespace IPhoneRecovery.Infrastructure.Services
             // A record of NULLs and constants only carries nothing: header-like bytes elsewhere.
             if (position == bodyStart)
             {
-                return -1;
+                return;
             }
 
             T item = Activator.CreateInstance<T>();
@@ -266,15 +268,13 @@ namespace IPhoneRecovery.Infrastructure.Services
             catch (Exception)
             {
                 // Values that do not fit the model: not a record of this table.
-                return -1;
+                return;
             }
 
             if (!Recovered.Any(r => r.IsEqual(item)))
             {
                 Recovered.Add(item);
             }
-
-            return position;
         }
 
         private object ReadValue(byte[] data, long position, long serialType, long length)
@@ -428,9 +428,9 @@ namespace IPhoneRecovery.Infrastructure.Services
                     }
 
                     long end = RecordEnd(q + 4 - lost, header);
-                    if (end == blockEnd || (end < blockEnd && end == data.Length) || (end < blockEnd
-                        && ((end + 4 <= data.Length && end + ReadBigEndian(data, end + 2, 2) == blockEnd)
-                            || IntactCellAt(data, end, patterns))))
+                    if (end <= blockEnd && (end == blockEnd || end == data.Length
+                        || (end + 4 <= data.Length && end + ReadBigEndian(data, end + 2, 2) == blockEnd)
+                        || IntactCellAt(data, end, patterns)))
                     {
                         return new SQLiteTableHeaderInfo { Valid = true, HeaderStartIndex = q + 4 - lost, Header = header, TablePattern = TablePatterns[i] };
                     }

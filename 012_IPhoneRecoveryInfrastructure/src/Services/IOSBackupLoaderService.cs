@@ -106,7 +106,7 @@ namespace IPhoneRecovery.Infrastructure.Services
 
                     iOSBackup.KeyBag = keyBag;
 
-                    ParseAll92(manifestPListDictionary as IDictionary, manifestMbdb);
+                    iOSBackup.Apps = ParseAll92(manifestPListDictionary as IDictionary, manifestMbdb);
 
                     if (infoPList.PopulatedFromInfoPList == false)
                     {
@@ -243,11 +243,12 @@ namespace IPhoneRecovery.Infrastructure.Services
         }
 
 
-        private void ParseAll92(IDictionary mbdb, List<mbdbdump.mbdb.MBFileRecord> manifest_mbdb)
+        private List<IOSBackup.iPhoneApp> ParseAll92(IDictionary mbdb, List<mbdbdump.mbdb.MBFileRecord> manifest_mbdb)
         {
             var apps = mbdb["Applications"] as Dictionary<object, object>;
             if (apps == null)
-                return;
+                return null;
+            var result = new List<IOSBackup.iPhoneApp>();
 
             var map = new Dictionary<string, IOSBackup.appFiles>();
 
@@ -287,6 +288,7 @@ namespace IPhoneRecovery.Infrastructure.Services
                     app.FilesLength = map["AppDomain-" + app.Key].FilesLength;
                     map.Remove("AppDomain-" + app.Key);
                 }
+                result.Add(app);
             }
 
             var iOSApp = new IOSBackup.iPhoneApp();
@@ -303,7 +305,8 @@ namespace IPhoneRecovery.Infrastructure.Services
                 }
                 iOSApp.FilesLength += files.FilesLength;
             }
-
+            result.Add(iOSApp);
+            return result;
         }
 
         #endregion

@@ -525,10 +525,13 @@ namespace IPhoneRecovery.MessagesModule.Services
 
             regionsService.CurrentDispatcher.Invoke(new Action(() =>
             {
-                viewModel.ConversationContacts.OrderByDescending(x => x.Messages.Count(m => m.Recovered && m.IsVisible))
+                var sortedContacts = viewModel.ConversationContacts.OrderByDescending(x => x.Messages.Count(m => m.Recovered && m.IsVisible))
                         .ThenBy(x => x.Name)
                         .ThenBy(x => x.Phone)
-                        .ThenBy(x => x.Email);
+                        .ThenBy(x => x.Email)
+                        .ToList();
+                for (int i = 0; i < sortedContacts.Count; i++)
+                    viewModel.ConversationContacts.Move(viewModel.ConversationContacts.IndexOf(sortedContacts[i]), i);
             }));
         }
 
@@ -536,6 +539,7 @@ namespace IPhoneRecovery.MessagesModule.Services
         {
             string strMsgCommand = "SELECT message.ROWID AS MSG_ROW_ID, message.address AS MSG_ADDRESS, message.text, message.flags, message.group_id, message.country AS MSG_COUNTRY," +
                                    " DATETIME(message.[date], 'unixepoch', 'localtime') AS DATETIME_MSGDATE" +
+                                   ", (SELECT group_member.address FROM group_member WHERE group_member.group_id = message.group_id) AS GM_ADDRESS" +
                                    " FROM message where message.group_id=@GroupId order by message.[date] desc, message.ROWID";
             using (SQLiteCommand commandQueryMsg = new SQLiteCommand(con))
             {
@@ -550,7 +554,6 @@ namespace IPhoneRecovery.MessagesModule.Services
                         Message message = new Message();
                         message.Recovered = false;
 
-                        message.Guid = recordSetMsg.GetStringOrHyphen("guid");
                         message.Text = recordSetMsg.GetStringOrHyphen("text");
                         message.Country = recordSetMsg.GetStringOrHyphen("MSG_COUNTRY");
                         message.RowId = (long)recordSetMsg["MSG_ROW_ID"];

@@ -7,7 +7,6 @@ using IPhoneRecovery.ApplicationSettings.Common;
 using IPhoneRecovery.ApplicationSettings.Licence;
 using IPhoneRecovery.ContactsModule.ContactsList;
 using IPhoneRecovery.Infrastructure.Database;
-using IPhoneRecovery.Infrastructure.FileFolderManager;
 using IPhoneRecovery.Infrastructure.Services;
 using IPhoneRecovery.Infrastructure.Utils;
 using IPhoneRecovery.Infrastructure.ViewModels;
@@ -618,6 +617,7 @@ namespace IPhoneRecovery.MessagesModule.Services
                                   "message.text, message.flags, message.group_id, " +
                                   "message.country AS MSG_COUNTRY, " +
                                   "DATETIME(message.[date], 'unixepoch', 'localtime') AS DATETIME_MSGDATE " +
+                                  ", (SELECT group_member.address FROM group_member WHERE group_member.group_id = message.group_id) AS GM_ADDRESS " +
                     "FROM message where message.group_id=@GroupId " +
                     "order by message.[date] desc, message.ROWID";
 
@@ -635,7 +635,6 @@ namespace IPhoneRecovery.MessagesModule.Services
                         IPhoneRecovery.Models.Messages.Message message = new IPhoneRecovery.Models.Messages.Message
                         {
                             Recovered = false,
-                            Guid = dataR.GetStringOrHyphen("guid"),
                             Text = dataR.GetStringOrHyphen("text"),
                             Country = dataR.GetStringOrHyphen("MSG_COUNTRY"),
                             RowId = (Int64)dataR["MSG_ROW_ID"]
@@ -647,8 +646,6 @@ namespace IPhoneRecovery.MessagesModule.Services
                         if (string.IsNullOrEmpty(recipient))
                         {
                             message.Service = "SMS";
-                            // The query selects no GM_ADDRESS or guid column; these fields rely on
-                            // the helper's hyphen fallback.
                             message.Id = dataR.GetStringOrHyphen("GM_ADDRESS");
                         }
                         else

@@ -89,11 +89,11 @@ namespace IPhoneRecovery.MessagesModule.Services
                         DateTime? iosDate = null;
                         if (value is int)
                         {
-                            iosDate = DateUtils.DoubleToIOSDateTime((int)value);
+                            iosDate = DateUtils.ConvertFromUnixTimestampToDateTime((int)value);
                         }
                         else if (value is double)
                         {
-                            iosDate = DateUtils.DoubleToIOSDateTime((double)value);
+                            iosDate = DateUtils.ConvertFromUnixTimestampToDateTime((double)value);
                         }
                         // Dates that convert to a time after now are shown blank instead of as a
                         // future date.

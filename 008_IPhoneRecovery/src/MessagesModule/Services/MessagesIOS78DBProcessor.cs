@@ -257,6 +257,8 @@ namespace IPhoneRecovery.MessagesModule.Services
                     foreach (var handle in item.Handles)
                     {
 
+                        // Recovered messages find their live conversation by handle_id.
+                        conversationContact.RowIds.Add(handle.RowId.ToString());
 
                         bool haveContactInfoFromContactsList = false;
                         if (PhoneNumberUtils.IsPhoneNumber(handle.Id))
@@ -612,6 +614,11 @@ namespace IPhoneRecovery.MessagesModule.Services
 
                 }
 
+                regionsService.CurrentDispatcher.Invoke(new Action(() =>
+                {
+                    if (!model.ConversationContacts.Contains(conversationContactForRecoveredHandles))
+                        model.ConversationContacts.Add(conversationContactForRecoveredHandles);
+                }));
             }
             #endregion
 
@@ -958,7 +965,9 @@ namespace IPhoneRecovery.MessagesModule.Services
                 {
 
                     var conversationContacts = model.ConversationContacts.OrderByDescending(x => x.Messages.Count(m=>m.Recovered && m.IsVisible))
-                        .ThenBy(x => x.Name).ThenBy(x => x.Phone).ThenBy(x => x.Email);
+                        .ThenBy(x => x.Name).ThenBy(x => x.Phone).ThenBy(x => x.Email).ToList();
+                    for (int i = 0; i < conversationContacts.Count; i++)
+                        model.ConversationContacts.Move(model.ConversationContacts.IndexOf(conversationContacts[i]), i);
                 }
                     )
                     );

@@ -1,7 +1,5 @@
 using BubbleTest;
-using IPhoneRecovery.MessagesModule.Infrastructure;
 using IPhoneRecovery.MessagesModule.MessagesList;
-using IPhoneRecovery.MessagesModule.MessagesTimeline;
 using System;
 using System.ComponentModel;
 using System.Data.SQLite;

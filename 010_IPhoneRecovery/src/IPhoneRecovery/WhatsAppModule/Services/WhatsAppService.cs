@@ -172,13 +172,12 @@ namespace IPhoneRecovery.WhatsAppModule.Services
                                 };
                             });
 
+                            // The backup stores the profile thumbnail under the SHA-1 hash of its
+                            // domain path; a JID without '@' is taken whole.
+                            int atIndex = contact.ZContactJID.IndexOf("@", StringComparison.Ordinal);
                             string iosFileName = Path.Combine(device.BackupLocation,
-                                Path.Combine("AppDomain-net.whatsapp.WhatsApp-Library/Media/Profile",
-                                    contact.ZContactJID.Substring(0, contact.ZContactJID.IndexOf("@", StringComparison.Ordinal)) + ".thumb"));
-                            // The profile thumbnail is looked up by the SHA-1 hash of the combined
-                            // path, not by the readable path. The readable form is only hash
-                            // input.
-                            iosFileName = SHA1Util.SHA1HashStringForUTF8String(iosFileName);
+                                SHA1Util.SHA1HashStringForUTF8String("AppDomain-net.whatsapp.WhatsApp-Library/Media/Profile/" +
+                                    (atIndex < 0 ? contact.ZContactJID : contact.ZContactJID.Substring(0, atIndex)) + ".thumb"));
                             var fiThumb = new FileInfo(iosFileName);
                             if (fiThumb.Exists)
                             {
@@ -448,7 +447,9 @@ namespace IPhoneRecovery.WhatsAppModule.Services
 
             regionsService.CurrentDispatcher.Invoke(() =>
             {
-                model.ConversationContacts.OrderByDescending(x => x.WhatsAppMessages.Count(m => m.Recovered && m.IsVisible)).ThenBy(x => x.ZPartnerName).ThenBy(x => x.Phone);
+                var sortedContacts = model.ConversationContacts.OrderByDescending(x => x.WhatsAppMessages.Count(m => m.Recovered && m.IsVisible)).ThenBy(x => x.ZPartnerName).ThenBy(x => x.Phone).ToList();
+                for (int i = 0; i < sortedContacts.Count; i++)
+                    model.ConversationContacts.Move(model.ConversationContacts.IndexOf(sortedContacts[i]), i);
 
             });
 
@@ -585,7 +586,7 @@ namespace IPhoneRecovery.WhatsAppModule.Services
                             Recovered = false,
                             ZFileSize = rdrContacts.GetInt64OrNull("ZFILESIZE"),
                             ZMediaLocalPath = Path.Combine(device.BackupLocation, iosFileName),
-                            ZMovieDuration = rdrContacts.GetInt64("ZMOVIEDURATION"),
+                            ZMovieDuration = rdrContacts.GetInt64OrNull("ZMOVIEDURATION") ?? 0,
                             OriginalZMediaLocalPath = databasePath
                         };
 

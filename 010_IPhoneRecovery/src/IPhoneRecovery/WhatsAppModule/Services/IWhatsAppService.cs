@@ -1,0 +1,8 @@
+using IPhoneRecovery.Infrastructure.Services;
+
+namespace IPhoneRecovery.WhatsAppModule.Services
+{
+    public interface IWhatsAppService : IRecoveryModule
+    {
+    }
+}
