@@ -139,11 +139,13 @@ namespace IPhoneRecovery.Core
                         // A new token is generated on every entry into this step. The view then
                         // shows the new token, not an earlier one.
                         connectionTokenDTO = exportToServerService.GenerateConnectionToken(apiUserInfo);
+                        // A server error gives no token: the page is then shown without one.
+                        string token = connectionTokenDTO != null ? connectionTokenDTO.Token : null;
 
                         ISecondExportToDeviceView view = (ISecondExportToDeviceView)contentRegion.GetView(typeof(ISecondExportToDeviceView).ToString());
                         if (view != null)
                         {
-                            view.SetBottomConnectionTokenTextBlock(connectionTokenDTO.Token);
+                            view.SetBottomConnectionTokenTextBlock(token);
                             contentRegion.Activate(view);
                         }
                         else
@@ -153,7 +155,7 @@ namespace IPhoneRecovery.Core
                             contentRegion.Activate(view);
                         }
 
-                        view.SetBottomConnectionTokenTextBlock(connectionTokenDTO.Token);
+                        view.SetBottomConnectionTokenTextBlock(token);
                     }
                     break;
                 case ExportToDeviceGuiOperationState.SecondStepEnd:
@@ -273,15 +275,15 @@ namespace IPhoneRecovery.Core
                 case ExportToDeviceGuiOperationState.DeviceSwNotInstalled:
                     {
                         MainWindowTitleGrid.Visibility = Visibility.Hidden;
-                        IDeviceSwNotInstalledControlView view = (IDeviceSwNotInstalledControlView)contentRegion.GetView(typeof(IDeviceSwNotInstalledControlView).ToString());
+                        IDeviceSwNotInstalledExportToDeviceControlView view = (IDeviceSwNotInstalledExportToDeviceControlView)contentRegion.GetView(typeof(IDeviceSwNotInstalledExportToDeviceControlView).ToString());
                         if (view != null)
                         {
                             contentRegion.Activate(view);
                         }
                         else
                         {
-                            view = serviceLocator.GetInstance<IDeviceSwNotInstalledControlView>();
-                            contentRegion.Add(view, typeof(IDeviceSwNotInstalledControlView).ToString());
+                            view = serviceLocator.GetInstance<IDeviceSwNotInstalledExportToDeviceControlView>();
+                            contentRegion.Add(view, typeof(IDeviceSwNotInstalledExportToDeviceControlView).ToString());
                             contentRegion.Activate(view);
                         }
                     }

@@ -10,6 +10,7 @@ using Microsoft.Practices.Composite.Regions;
 using Microsoft.Practices.ServiceLocation;
 using IPhoneRecovery.ApplicationSettings.Common;
 using IPhoneRecovery.Infrastructure.Models;
+using IPhoneRecovery.Models;
 using IPhoneRecovery.Infrastructure.Views;
 using Microsoft.Win32;
 
@@ -76,6 +77,11 @@ namespace IPhoneRecovery.Infrastructure.Services
         /// StartSearchingForConnectedDevice.
         /// </summary>
         public bool StopReportingProgress { get; set; }
+
+        /// <summary>
+        /// The phone the export goes to; regionsService.DeviceInfo keeps the scanned device.
+        /// </summary>
+        public IDeviceInfo TargetDeviceInfo { get; set; }
 
         private string cachedVersionAppleMobileDeviceSupport;
         private string cachedInstallDirAppleMobileDeviceSupport;
@@ -180,7 +186,7 @@ namespace IPhoneRecovery.Infrastructure.Services
                     var exportToDeviceView = ServiceLocator.Current.GetInstance<IExportToDeviceMainWindow>();
                     // This uses the DeviceId stored by the last DoWork parse. The app id is passed
                     // through unchanged.
-                    uint appIsAccessible = TestIfAppFolderIsAccessible(regionsService.DeviceInfo.DeviceId, ExportAppId);
+                    uint appIsAccessible = TestIfAppFolderIsAccessible(TargetDeviceInfo.DeviceId, ExportAppId);
                     if (appIsAccessible == 0)
                     {
                         currentGuiOperationState = ExportToDeviceGuiOperationState.FourthStep;
@@ -275,7 +281,7 @@ namespace IPhoneRecovery.Infrastructure.Services
                                 // Assigned only when parsing succeeds. If parsing throws, the
                                 // earlier DeviceInfo stays and the lockdown call below uses its
                                 // DeviceId.
-                                regionsService.DeviceInfo = deviceInfo;
+                                TargetDeviceInfo = deviceInfo;
                             }
                             catch (Exception ex)
                             {
@@ -284,7 +290,7 @@ namespace IPhoneRecovery.Infrastructure.Services
 
                             // A result of 0 or above counts as success, and a negative result as
                             // failure.
-                            int lockdownSuccess = LockdownDevice(regionsService.DeviceInfo.DeviceId);
+                            int lockdownSuccess = LockdownDevice(TargetDeviceInfo.DeviceId);
                             if (lockdownSuccess >= 0)
                             {
                                 searchingForConnectedDeviceBackgroundWorker.ReportProgress(0, deviceLockdowndSuccess);
@@ -394,7 +400,7 @@ namespace IPhoneRecovery.Infrastructure.Services
                             deviceInfo.DeviceId = (string)plist["UniqueDeviceID"];
                         }
 
-                        regionsService.DeviceInfo = deviceInfo;
+                        TargetDeviceInfo = deviceInfo;
                     }
                     catch (Exception ex)
                     {

@@ -20,5 +20,9 @@ namespace IPhoneRecovery.Infrastructure.Services
         /// Lets a running export stop sending progress updates to the UI.
         /// </summary>
         bool StopReportingProgress { get; set; }
+        /// <summary>
+        /// The phone found by the search, the one the export is copied to.
+        /// </summary>
+        IDeviceInfo TargetDeviceInfo { get; set; }
     }
 }

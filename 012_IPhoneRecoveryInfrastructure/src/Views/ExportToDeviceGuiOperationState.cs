@@ -25,7 +25,8 @@ namespace IPhoneRecovery.Infrastructure.Views
         DeviceSwNotInstalled = SwNotInstalled,
         ExportCompleted = ExportDone,
         ExportingOptionsPhoneData = SecondStepEnd,
-        Second = SecondStepEnd,
+        // Back from the options page returns to the connection-token page.
+        Second = SecondStepBegin,
         ExportMessagesAndNotesClickedOrRecoverClickedAndNoUnitySocketFileFound = SecondStepBegin,
         // Back from the trust page returns to the export options.
         HavePairedDeviceButWithDifferentPairingGuidId = SecondStepEnd

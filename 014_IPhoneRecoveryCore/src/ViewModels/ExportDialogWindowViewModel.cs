@@ -24,7 +24,7 @@ namespace IPhoneRecovery.Core.ViewModels
             // The view and view model reference each other. The view gets its model here, before
             // any defaults are set.
             View.Model = this;
-            exportTypes = ExportType.Values;
+            ExportTypes = ExportType.Values;
             SelectedExportType = ExportType.Csv;
             // SpecialFolder.Personal is the current user's documents folder.
             Location = Environment.GetFolderPath(Environment.SpecialFolder.Personal);

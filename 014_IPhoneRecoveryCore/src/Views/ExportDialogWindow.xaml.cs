@@ -157,6 +157,8 @@ namespace IPhoneRecovery.Core.Views
         private void Export_DoComplete(object sender, RunWorkerCompletedEventArgs e)
         {
             exportingDialogWindowViewModel.View.Hide();
+            if (e.Cancelled)
+                return;
             var rateExportExperienceWindow = ServiceLocator.Current.GetInstance<IRateExportExperienceWindow>();
             rateExportExperienceWindow.SetHighRatingLayout();
             rateExportExperienceWindow.ShowDialog();
@@ -192,6 +194,12 @@ namespace IPhoneRecovery.Core.Views
                     {
                         foreach (var listView in exportListViews)
                         {
+                            // The exporting window's Stop button cancels the rest of the export.
+                            if (senderWorker.CancellationPending)
+                            {
+                                e.Cancel = true;
+                                return;
+                            }
                             // When Excel is the format and Excel is not installed, every view is
                             // skipped and progress does not advance. Photos and videos are still
                             // published below.
@@ -246,7 +254,7 @@ namespace IPhoneRecovery.Core.Views
                             // A single view gives no steps to count, so progress jumps straight
                             // from 50 to 100.
                             senderWorker.ReportProgress(50, (string)FindResource("CommonExportingData"));
-                            if (listView.GetType().Equals(typeof(IPhotosListViewModel)))
+                            if (listView is IPhotosListView)
                             {
                                 eventAggregator.GetEvent<ExportPhotosVideosEvent>()
                                     .Publish(new ExportPhotosVideosEvent
@@ -257,7 +265,7 @@ namespace IPhoneRecovery.Core.Views
                                         IsPhotosExport = true
                                     });
                             }
-                            else if (listView.GetType().Equals(typeof(IVideosListViewModel)))
+                            else if (listView is IVideosListView)
                             {
                                 eventAggregator.GetEvent<ExportPhotosVideosEvent>()
                                     .Publish(new ExportPhotosVideosEvent
@@ -288,9 +296,15 @@ namespace IPhoneRecovery.Core.Views
                     {
                         foreach (var listView in exportListViews)
                         {
-                            if (!listView.GetType().Equals(typeof(IPhotosListViewModel)) &&
+                            // The exporting window's Stop button cancels the rest of the export.
+                            if (senderWorker.CancellationPending)
+                            {
+                                e.Cancel = true;
+                                return;
+                            }
+                            if (!(listView is IPhotosListView) &&
 
-                                !listView.GetType().Equals(typeof(IVideosListViewModel)))
+                                !(listView is IVideosListView))
                             {
                                 if (!selectedExportType.Equals(ExportType.Excel) ||
                                     InstalledApplicationUtils.IsExcelInstalled())

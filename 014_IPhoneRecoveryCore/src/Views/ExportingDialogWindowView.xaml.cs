@@ -79,8 +79,12 @@ namespace IPhoneRecovery.Core.Views
 
         #endregion
 
+        /// <summary>
+        /// Stops the export worker of the export dialog; it ends after the list being written.
+        /// </summary>
         private void CancelExportingButton_Click(object sender, RoutedEventArgs e)
         {
+            ServiceLocator.Current.GetInstance<IExportDialogWindow>().ExportBackgroundWorker.CancelAsync();
         }
     }
 }

@@ -35,7 +35,7 @@ namespace IPhoneRecovery.Core.Views
     /// </summary>
     public partial class FourthExportToDeviceView : UserControl, IFourthExportToDeviceView
     {
-        private const string AppId = "APP_ID_PLACEHOLDER";
+        private const string AppId = ExportToConnectedDeviceProvider.ExportAppId;
 
         public Dispatcher CurrentDispatcher { get; set; }
         public BackgroundWorker ExportBackgroundWorker { get; set; }
@@ -156,7 +156,7 @@ namespace IPhoneRecovery.Core.Views
                 IRegionsService regionsService
                     = ServiceLocator.Current.GetInstance<IRegionsService>();
 
-                string connectedDeviceId = regionsService.DeviceInfo.DeviceId;
+                string connectedDeviceId = ServiceLocator.Current.GetInstance<IExportToConnectedDeviceProvider>().TargetDeviceInfo.DeviceId;
 
                 var deviceLicenseManagementService = ServiceLocator.Current.GetInstance<IDeviceLicenseManagementService>();
                 string currentDeviceName = deviceLicenseManagementService.CurrentDeviceInfo.DisplayName;
@@ -198,7 +198,7 @@ namespace IPhoneRecovery.Core.Views
                 // it. Every copy below targets exportFolder.
                 uint resultCreateAppFolder = CreateAppFolder(exportFolder, connectedDeviceId, AppId);
 
-                if (resultCreateAppFolder >= 0)
+                if (resultCreateAppFolder == 0)
                 {
                     Debug.WriteLine("Success - folder");
                 }
@@ -342,7 +342,7 @@ namespace IPhoneRecovery.Core.Views
                         // both sides use "messages.json".
                         UInt32 resultCopyApp = CopyAppFile(messagesJsonFileInfo.FullName, exportFolder + "/" + messagesJsonFileInfo.Name, connectedDeviceId, AppId);
 
-                        if (resultCopyApp >= 0)
+                        if (resultCopyApp == 0)
                         {
                             Debug.WriteLine("Success - export file messages.json");
                         }
@@ -412,7 +412,7 @@ namespace IPhoneRecovery.Core.Views
                     {
                         UInt32 resultCopyApp = CopyAppFile(whatsappJsonFileInfo.FullName, exportFolder + "/" + whatsappJsonFileInfo.Name, connectedDeviceId, AppId);
 
-                        if (resultCopyApp >= 0)
+                        if (resultCopyApp == 0)
                         {
                             Debug.WriteLine("Success - export file whatsapp.json");
                         }
@@ -481,7 +481,7 @@ namespace IPhoneRecovery.Core.Views
                     {
                         UInt32 resultCopyApp = CopyAppFile(notesJsonFileInfo.FullName, exportFolder + "/" + notesJsonFileInfo.Name, connectedDeviceId, AppId);
 
-                        if (resultCopyApp >= 0)
+                        if (resultCopyApp == 0)
                         {
                             Debug.WriteLine("Success - export file notes.json");
                         }
@@ -550,7 +550,7 @@ namespace IPhoneRecovery.Core.Views
                     {
                         UInt32 resultCopyApp = CopyAppFile(calendarJsonFileInfo.FullName, exportFolder + "/" + calendarJsonFileInfo.Name, connectedDeviceId, AppId);
 
-                        if (resultCopyApp >= 0)
+                        if (resultCopyApp == 0)
                         {
                             Debug.WriteLine("Success - export file calendar.json");
                         }
@@ -619,7 +619,7 @@ namespace IPhoneRecovery.Core.Views
                     {
                         UInt32 resultCopyApp = CopyAppFile(contactsJsonFileInfo.FullName, exportFolder + "/" + contactsJsonFileInfo.Name, connectedDeviceId, AppId);
 
-                        if (resultCopyApp >= 0)
+                        if (resultCopyApp == 0)
                         {
                             Debug.WriteLine("Success - export file contacts.json");
                         }
@@ -688,7 +688,7 @@ namespace IPhoneRecovery.Core.Views
                     {
                         UInt32 resultCopyApp = CopyAppFile(callHistoryJsonFileInfo.FullName, exportFolder + "/" + callHistoryJsonFileInfo.Name, connectedDeviceId, AppId);
 
-                        if (resultCopyApp >= 0)
+                        if (resultCopyApp == 0)
                         {
                             Debug.WriteLine("Success - export file callhistory.json");
                         }

@@ -57,6 +57,11 @@ namespace IPhoneRecovery.Core.Views
             // Back returns to the state for a device paired under a different pairing id; the main
             // window chooses the page for that state.
             exportToDeviceMainWindow.ShowPageAccordingToState(ExportToDeviceGuiOperationState.HavePairedDeviceButWithDifferentPairingGuidId);
+            // The device search stops, as when the window is closed, so its next poll does not bring
+            // this page back.
+            var exportToConnectedDeviceProvider = ServiceLocator.Current.GetInstance<IExportToConnectedDeviceProvider>();
+            exportToConnectedDeviceProvider.StopReportingProgress = true;
+            exportToConnectedDeviceProvider.StopSearchingForConnectedDevice();
         }
 
         private void TrustComputerControlView_OnInitialized(object sender, EventArgs e)

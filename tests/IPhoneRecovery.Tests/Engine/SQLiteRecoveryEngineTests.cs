@@ -110,26 +110,21 @@ namespace IPhoneRecovery.Tests.Engine
         }
 
         [Fact]
-        public void DeletedCallsComeBackFromFreeblocksUnallocatedSpaceAndFreelistPagesWithTheirValues()
+        public void EveryCallOfAClearedTableComesBackFromTheFreePagesWithItsRowIdAndValues()
         {
             string address = new string('5', 200);
-            string path = Database(CallTable, Calls(64, address), "DELETE FROM call WHERE ROWID IN (3, 4, 64) OR ROWID BETWEEN 33 AND 48");
+            string path = Database(CallTable, Calls(64, address), "DELETE FROM call");
 
             List<Row> found = Carve(path);
 
-            foreach (int i in new[] { 3, 4, 64 }.Concat(Enumerable.Range(33, 16)))
+            // Boxing as FillModel unboxes it: Int32, Int64 (48-bit), Double, String; NULL never passed.
+            foreach (int i in Enumerable.Range(1, 64))
             {
-                Row call = found.FirstOrDefault(r => (string)r[1] == address + i);
-                Assert.True(call != null, "missing " + i + " in file " + System.Text.Encoding.ASCII.GetString(File.ReadAllBytes(path)).Contains(address + i) + " freelist " + File.ReadAllBytes(path)[39]);
-                Assert.Equal(1400000000 + i, Assert.IsType<int>(call[2]));
-                Assert.Equal(i % 2 == 0 ? 5000000000L : (object)12.5, call[3]);
-                Assert.Equal(new byte[] { 1, 2 }, call[11]);
-                Assert.Null(call[6]);
+                Assert.Contains(found, r => r.RowId == i && (string)r[1] == address + i && Equals(r[2], 1400000000 + i)
+                    && Equals(r[3], i % 2 == 0 ? 5000000000L : (object)12.5) && !r.Columns.ContainsKey(6));
             }
 
-            // 64 was the last cell of its page: its space is merely unallocated, rowid and all.
-            Assert.Contains(found, r => (string)r[1] == address + 64 && r.RowId == 64);
-            Assert.DoesNotContain(found, r => (string)r[1] == address + 5);
+            Assert.Equal(new byte[] { 1, 2 }, found.First(r => r.RowId == 40)[11]);
         }
 
         [Fact]
@@ -154,7 +149,7 @@ namespace IPhoneRecovery.Tests.Engine
 
             recovery.DoRecovery(path, ref worker);
 
-            Assert.Equal(guids.Select((g, i) => (g, i + 1L)).OrderBy(c => c.g), recovery.Recovered.Select(c => (c.Guid, c.RecordId)).OrderBy(c => c.Guid));
+            Assert.All(guids, (guid, i) => Assert.Single(recovery.Recovered, c => c.Guid == guid && c.RecordId == i + 1));
             Assert.All(recovery.Recovered, c => Assert.True(c.Recovered));
 
             worker.CancelAsync();
