@@ -167,6 +167,10 @@ namespace IPhoneRecovery.ApplicationSettings.Common
             { "MessagesButtonTooltipMessagesDataAvailable", "Messages found" },
             { "MessagesButtonTooltipNoMessagesDataAvailable", "No messages found" },
             { "MessagesButtonTooltipScanningMessagesData", "Scanning messages..." },
+            { "MessagesListViewShowingXYDeletedItems", "Showing {0} of {1} deleted items." },
+            { "MessagesListViewShowingXYDeletedItemsAndXYExistingItems", "Showing {0} of {1} deleted items and {2} of {3} existing items." },
+            { "MessagesListViewPleaseUpgradeToFullVersion", "Please upgrade to the full version to see all items." },
+            { "MessagesListViewPleaseUpgradeToEnterpriseVersion", "Please upgrade to the Enterprise version to see all items." },
             { "NotesButtonLabel", "Notes" },
             { "NotesButtonTooltipNoNotesDataAvailable", "No notes found" },
             { "NotesButtonTooltipNotesDataAvailable", "Notes found" },
@@ -230,6 +234,10 @@ namespace IPhoneRecovery.ApplicationSettings.Common
             { "WhatsAppButtonTooltipNoWhatsAppDataAvailable", "No WhatsApp data found" },
             { "WhatsAppButtonTooltipScanningWhatsAppData", "Scanning WhatsApp data..." },
             { "WhatsAppButtonTooltipWhatsAppDataAvailable", "WhatsApp data found" },
+            { "WhatsAppListViewShowingXYDeletedItems", "Showing {0} of {1} deleted items." },
+            { "WhatsAppListViewShowingXYDeletedItemsAndXYExistingItems", "Showing {0} of {1} deleted items and {2} of {3} existing items." },
+            { "WhatsAppListViewPleaseUpgradeToFullVersion", "Please upgrade to the full version to see all items." },
+            { "WhatsAppListViewPleaseUpgradeToEnterpriseVersion", "Please upgrade to the Enterprise version to see all items." },
         };
     }
 }
