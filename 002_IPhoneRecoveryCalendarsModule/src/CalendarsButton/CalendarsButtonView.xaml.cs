@@ -115,7 +115,7 @@ namespace IPhoneRecovery.CalendarsModule.CalendarsButton
             this.baseButtonView.SelectButton();
             applicationCore.SelectedButton = this.baseButtonView;
 
-            IRegion workRegion = regionManager.Regions["MainCenterContentRegion"];
+            IRegion workRegion = regionManager.Regions["ModulesViewShellRegion"];
 
             // The list view model is resolved on each activation, and its View is what goes into
             // the center region.

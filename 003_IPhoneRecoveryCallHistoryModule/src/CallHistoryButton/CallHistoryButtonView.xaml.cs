@@ -83,7 +83,7 @@ namespace IPhoneRecovery.CallHistoryModule.CallHistoryButton
             this.baseButtonView.SelectButton();
             applicationCore.SelectedButton = this.baseButtonView;
 
-            IRegion workRegion = regionManager.Regions["MainCenterContentRegion"];
+            IRegion workRegion = regionManager.Regions["ModulesViewShellRegion"];
 
             ICallHistoryListViewModel callHistoryListViewModel = ServiceLocator.Current.GetInstance<ICallHistoryListViewModel>();
             ICallHistoryListView view = callHistoryListViewModel.View;

@@ -136,7 +136,7 @@ namespace IPhoneRecovery.ContactsModule.ContactsButton {
             baseButtonView.SelectButton();
             applicationCore.SelectedButton = baseButtonView;
 
-            IRegion mainCenterContentRegion = regionManager.Regions["MainCenterContentRegion"];
+            IRegion mainCenterContentRegion = regionManager.Regions["ModulesViewShellRegion"];
 
             IContactsListViewModel contactsListViewModel = ServiceLocator.Current.GetInstance<IContactsListViewModel>();
             IContactsListView contactsListView = contactsListViewModel.View;

@@ -77,7 +77,7 @@ namespace IPhoneRecovery.DcmiModule.DcmiButton
             baseButtonView.SelectButton();
             applicationCore.SelectedButton = baseButtonView;
 
-            IRegion workRegion = regionManager.Regions["MainCenterContentRegion"];
+            IRegion workRegion = regionManager.Regions["ModulesViewShellRegion"];
             IPhotosListViewModel listViewModel = ServiceLocator.Current.GetInstance<IPhotosListViewModel>();
             IPhotosListView view = listViewModel.View;
             if (workRegion.GetView(typeof(IPhotosListView).ToString()) == null)

@@ -77,7 +77,7 @@ namespace IPhoneRecovery.DcmiModule.DcmiButton
             baseButtonView.SelectButton();
             applicationCore.SelectedButton = baseButtonView;
 
-            IRegion workRegion = regionManager.Regions["MainCenterContentRegion"];
+            IRegion workRegion = regionManager.Regions["ModulesViewShellRegion"];
             IVideosListViewModel listViewModel = ServiceLocator.Current.GetInstance<IVideosListViewModel>();
             IVideosListView view = listViewModel.View;
             if (workRegion.GetView(typeof(IVideosListView).ToString()) == null)

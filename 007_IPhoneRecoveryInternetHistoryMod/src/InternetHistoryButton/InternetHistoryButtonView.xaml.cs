@@ -102,7 +102,7 @@ namespace IPhoneRecovery.InternetHistoryModule.InternetHistoryButton
             baseButtonView.SelectButton();
             applicationCore.SelectedButton = this.baseButtonView;
 
-            IRegion mainCenterContentRegion = regionManager.Regions["MainCenterContentRegion"];
+            IRegion mainCenterContentRegion = regionManager.Regions["ModulesViewShellRegion"];
 
             var instanceInternetHistoryViewModel = ServiceLocator.Current.GetInstance<IInternetHistoryListViewModel>();
             IInternetHistoryListView instanceInternetHistoryView = instanceInternetHistoryViewModel.View;

@@ -112,7 +112,7 @@ namespace IPhoneRecovery.NotesModule.NotesButton
             }
             baseButtonView.SelectButton();
             core.SelectedButton = baseButtonView;
-            IRegion mainCenterRegion = regionManager.Regions["MainCenterContentRegion"];
+            IRegion mainCenterRegion = regionManager.Regions["ModulesViewShellRegion"];
             INotesListViewModel vm = ServiceLocator.Current.GetInstance<INotesListViewModel>();
             INotesListView notesListView = vm.View;
             // The view is added only once, keyed by the interface type name. Later selections

@@ -17,6 +17,12 @@ namespace IPhoneRecovery.Tests.Core
     /// ApplicationCore.Start as App runs it: App.config keys, the configuration the loader names,
     /// then the folders and files the program creates under the user's application data.
     /// </summary>
+    [CollectionDefinition("ApplicationData", DisableParallelization = true)]
+    public class ApplicationDataCollection
+    {
+    }
+
+    [Collection("ApplicationData")]
     public class ApplicationCoreStartTests : IDisposable
     {
         private readonly string appData = Path.Combine(Path.GetTempPath(), "core-start-" + Guid.NewGuid().ToString("N"));
@@ -24,7 +30,8 @@ namespace IPhoneRecovery.Tests.Core
 
         public ApplicationCoreStartTests()
         {
-            // SpecialFolder.ApplicationData follows XDG_CONFIG_HOME on Linux.
+            // SpecialFolder.ApplicationData follows XDG_CONFIG_HOME on Linux; no other test runs
+            // meanwhile (the collection is not parallel).
             Directory.CreateDirectory(appData);
             Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", appData);
         }

@@ -102,7 +102,7 @@ namespace IPhoneRecovery.MessagesModule.MessagesButton
             baseButtonView.SelectButton();
             applicationCore.SelectedButton = baseButtonView;
 
-            var messagesListRegion = regionManager.Regions["MainCenterContentRegion"];
+            var messagesListRegion = regionManager.Regions["ModulesViewShellRegion"];
             IMessagesListViewModel messagesListViewModel = ServiceLocator.Current.GetInstance<IMessagesListViewModel>();
             IMessagesListView messagesListView = messagesListViewModel.View;
             // The view is registered under its interface type name only once, so activating again

@@ -107,7 +107,7 @@ namespace IPhoneRecovery.WhatsAppModule.WhatsAppButton
             }
             baseButtonView.SelectButton();
             applicationCore.SelectedButton = baseButtonView;
-            var mainCenterRegion = regionManager.Regions["MainCenterContentRegion"];
+            var mainCenterRegion = regionManager.Regions["ModulesViewShellRegion"];
             var whatsAppListViewModel = ServiceLocator.Current.GetInstance<IWhatsAppListViewModel>();
             var whatsAppListView = whatsAppListViewModel.View;
             // The view is added under its interface type name only once; later activations reuse
