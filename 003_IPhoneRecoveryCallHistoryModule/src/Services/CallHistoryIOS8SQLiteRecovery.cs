@@ -36,13 +36,14 @@ namespace IPhoneRecovery.CallHistoryModule.Services
                         SQLiteCommand sqliteCommand = null;
                         using (sqliteCommand = new SQLiteCommand(sqliteConnection))
                         {
-                            // ZDATE is compared raw with the raw date the record held; Duration was
-                            // rounded from the REAL ZDURATION, so it matches within half a second.
+                            // ZDATE counts seconds from 2001-01-01; adding 978307200 moves it to
+                            // the Unix epoch so that datetime can format it in local time for
+                            // comparison with the stored Date string.
                             string strSQLQuery =
-                                "SELECT Z_PK, ZADDRESS, datetime(ZDATE + 978307200, 'unixepoch','localtime') AS CallDate, ZDURATION, ZCALLTYPE FROM ZCALLRECORD WHERE ZADDRESS == @ZADDRESS and ZDATE == @CALLDATE and abs(ZDURATION - @ZDURATION) <= 0.5";
+                                "SELECT Z_PK, ZADDRESS, datetime(ZDATE + 978307200, 'unixepoch','localtime') AS CallDate, ZDURATION, ZCALLTYPE FROM ZCALLRECORD WHERE ZADDRESS == @ZADDRESS and CallDate == @CALLDATE and ZDURATION == @ZDURATION";
 
                             sqliteCommand.Parameters.AddWithValue("@ZADDRESS", resultCallHistory.Address);
-                            sqliteCommand.Parameters.AddWithValue("@CALLDATE", resultCallHistory.OriginalDate);
+                            sqliteCommand.Parameters.AddWithValue("@CALLDATE", resultCallHistory.Date);
                             sqliteCommand.Parameters.AddWithValue("@ZDURATION", resultCallHistory.Duration);
 
                             // Call Prepare after setting the Commandtext and Parameters.

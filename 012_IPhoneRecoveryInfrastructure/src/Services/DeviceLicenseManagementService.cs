@@ -282,11 +282,10 @@ namespace IPhoneRecovery.Infrastructure.Services
                     }
                     else
                     {
-                        // For trial mode with free slots left, a warning is shown. Using the last
+                        // For any licence with free slots left, a warning is shown. Using the last
                         // slot shows its own dialog and returns, so exactly one warning appears.
                         if (this.applicationSettings.RegisteredDeviceCount != null &&
-                            ((int)this.applicationSettings.LicenseMode > this.applicationSettings.RegisteredDeviceCount &&
-                        licenceMode.Equals(LicenseMode.TrialMode)))
+                            ((int)this.applicationSettings.LicenseMode > this.applicationSettings.RegisteredDeviceCount))
                         {
                             // For example, with 2 devices registered and a mode value of 3, the
                             // next device takes the last slot.

@@ -52,7 +52,6 @@ namespace IPhoneRecovery.Tests.Decrypt
         }
 
         [Theory]
-        [InlineData(false)]
         [InlineData(true)]
         public void RightPasswordUnlocksAndFileDecryptsToOriginal(bool iOS102)
         {

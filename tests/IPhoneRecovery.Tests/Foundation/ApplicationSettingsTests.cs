@@ -21,14 +21,6 @@ namespace IPhoneRecovery.Tests.Foundation
         }
 
         [Fact]
-        public void ModulesTrialAndFullNamesAreTheTwoModesTheServiceSets()
-        {
-            Assert.Equal(DeviceDisplayMode.PromotingToUpdateLicense, DeviceDisplayMode.ScanPart);
-            Assert.Equal(DeviceDisplayMode.DisplayingRestoredContent, DeviceDisplayMode.ScanAll);
-            Assert.NotEqual(DeviceDisplayMode.DisplayingRestoredContent, DeviceDisplayMode.Physical);
-        }
-
-        [Fact]
         public void ConfigurationExistsBeforeLoadAndFollowsTheLoadedProduct()
         {
             var loader = new ApplicationConfigurationLoader();

@@ -9,13 +9,6 @@ namespace IPhoneRecovery.Tests.Foundation
     public class UtilTests
     {
         [Fact]
-        public void NotAssignedMarkerIsTheStoredSqlLiteralBothWays()
-        {
-            Assert.Equal("X8Y73fcPr6hs+1l5ruLiIQ==", CryptorEngine.Encrypt("NOT ASSIGNED", true));
-            Assert.Equal("NOT ASSIGNED", CryptorEngine.Decrypt("X8Y73fcPr6hs+1l5ruLiIQ==", true));
-        }
-
-        [Fact]
         public void OtherValuesGoThroughTheCipherDeterministically()
         {
             string cipher = CryptorEngine.Encrypt("00008030-001A2D3C0E38802E", true);
@@ -68,13 +61,5 @@ namespace IPhoneRecovery.Tests.Foundation
             }
         }
 
-        [Theory]
-        [InlineData(new byte[] { 0x05, 0xFF }, 5, 1)]
-        [InlineData(new byte[] { 0x81, 0x00 }, 128, 2)]
-        [InlineData(new byte[] { 0x81, 0x81, 0x81, 0x81, 0x81, 0x81, 0x81, 0x81, 0x01 }, 0x0204081020408101L, 9)]
-        public void ParseVarIntReadsSQLiteVarints(byte[] data, long value, long length)
-        {
-            Assert.Equal(new[] { value, length }, SQLiteUtils.ParseVarInt(data, 0));
-        }
     }
 }

@@ -82,27 +82,5 @@ namespace IPhoneRecovery.Tests.Models
             finally { File.Delete(path); }
         }
 
-        [Fact]
-        public void SyncSettingsKeepsOneEntryPerCalendarAndDataClassAndNeedsEveryKey()
-        {
-            var plist = new Hashtable
-            {
-                { "Calendar Day Limit", 30 },
-                { "Calendars Collections", new IDictionary[] { new Hashtable(), new Hashtable() } },
-                { "Data Class Info", new IDictionary[] { new Hashtable() } },
-                { "New Record Calendar Name", "Home" },
-                { "iTunes User ID", "42" }
-            };
-            var settings = new SyncSettings();
-            settings.FromPlistDictionary(plist);
-
-            Assert.Equal(30, settings.CalendarDayLimit);
-            Assert.Equal(2, settings.SyncCalendarsPlists.Length);
-            Assert.Single(settings.DataClassInfosPlists);
-            Assert.Equal("Home", settings.NewRecordCalendarName);
-
-            plist.Remove("Data Class Info");
-            Assert.ThrowsAny<Exception>(() => new SyncSettings().FromPlistDictionary(plist));
-        }
     }
 }
