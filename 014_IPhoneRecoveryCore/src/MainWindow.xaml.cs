@@ -29,6 +29,7 @@ namespace IPhoneRecovery.Core
     using System.Windows;
     using System.Windows.Controls;
     using System.Windows.Input;
+    using System.Windows.Interop;
     using System.Windows.Media.Imaging;
     using System.Windows.Resources;
     using System.Windows.Threading;
@@ -328,6 +329,32 @@ namespace IPhoneRecovery.Core
                 ((Window)deviceLicenceManagementMainWindow).Owner = this;
                 deviceLicenceManagementMainWindow.ShowDialog();
             }
+        }
+
+        /// <summary>
+        /// The menu items and buttons carry in Tag the dialog name that OpenDialogWindow handles.
+        /// </summary>
+        private void OpenDialogWindow_Click(object sender, RoutedEventArgs e)
+        {
+            this.eventAggregator.GetEvent<OpenDialogWindowEvent>().Publish(new OpenDialogWindowEvent { Name = (string)((FrameworkElement)sender).Tag });
+        }
+
+        /// <summary>
+        /// The user's close (caption button, Alt+F4: WM_SYSCOMMAND SC_CLOSE) goes through "Close",
+        /// which shuts the program down or offers the discount and keeps it open.
+        /// </summary>
+        protected override void OnSourceInitialized(EventArgs e)
+        {
+            base.OnSourceInitialized(e);
+            HwndSource.FromHwnd(new WindowInteropHelper(this).Handle).AddHook((IntPtr hwnd, int msg, IntPtr wParam, IntPtr lParam, ref bool handled) =>
+            {
+                if (msg == 0x0112 && ((int)wParam & 0xFFF0) == 0xF060)
+                {
+                    handled = true;
+                    this.eventAggregator.GetEvent<OpenDialogWindowEvent>().Publish(new OpenDialogWindowEvent { Name = "Close" });
+                }
+                return IntPtr.Zero;
+            });
         }
 
         private void OnWindowClosing(object sender, CancelEventArgs e)

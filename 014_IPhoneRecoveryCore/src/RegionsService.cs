@@ -10,6 +10,8 @@ using IPhoneRecovery.ContactsModule.ContactsList;
 using IPhoneRecovery.DcmiModule.DcmiButton;
 using IPhoneRecovery.DcmiModule.DcmiList;
 using IPhoneRecovery.DcmiModule.Services;
+using IPhoneRecovery.DeviceInfoModule.DeviceInfoButton;
+using IPhoneRecovery.DeviceInfoModule.DeviceInfoPanel;
 using IPhoneRecovery.DeviceManagement;
 using IPhoneRecovery.DeviceManagement.Views;
 using IPhoneRecovery.Infrastructure.Events;
@@ -228,6 +230,16 @@ namespace IPhoneRecovery.Core
             ServiceLocator.Current.GetInstance<IInternetHistoryListViewModel>();
             ((IButtonView)internetHistoryButtonView).DisableButtonScanningData();
 
+            // The device info button shows its panel, which sits in ModulesViewShellRegion beside
+            // the list views.
+            var deviceInfoButtonView = ServiceLocator.Current.GetInstance<IDeviceInfoButtonViewModel>().View;
+            if (buttonsListBoxRegion.GetView(typeof(IDeviceInfoButtonView).ToString()) == null)
+                buttonsListBoxRegion.Add(deviceInfoButtonView, typeof(IDeviceInfoButtonView).ToString());
+            buttonsListBoxRegion.Activate(deviceInfoButtonView);
+            var modulesViewShellRegion = regionManager.Regions["ModulesViewShellRegion"];
+            if (modulesViewShellRegion.GetView(typeof(IDeviceInfoView).ToString()) == null)
+                modulesViewShellRegion.Add(ServiceLocator.Current.GetInstance<IDeviceInfoViewModel>().View, typeof(IDeviceInfoView).ToString());
+
             var whatsAppButtonView = ServiceLocator.Current.GetInstance<IWhatsAppButtonViewModel>().View;
             if (buttonsListBoxRegion.GetView(typeof(IWhatsAppButtonView).ToString()) == null)
                 buttonsListBoxRegion.Add(whatsAppButtonView, typeof(IWhatsAppButtonView).ToString());
@@ -262,6 +274,7 @@ namespace IPhoneRecovery.Core
 
             var shellPresenter = ServiceLocator.Current.GetInstance<IShellPresenter>();
             shellPresenter.SelectedDeviceOrBackupNameHeaderTitleText = deviceInfo.DisplayName;
+            ServiceLocator.Current.GetInstance<IDeviceInfoViewModel>().DeviceInfo = deviceInfo;
 
             var searchRegion = regionManager.Regions["SearchRegion"];
             var searchTextBoxControlView = ServiceLocator.Current.GetInstance<ISearchTextBoxControlView>();

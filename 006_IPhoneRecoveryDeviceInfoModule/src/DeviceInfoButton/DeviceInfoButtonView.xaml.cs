@@ -1,6 +1,7 @@
 using IPhoneRecovery.Infrastructure.Behaviours;
 using IPhoneRecovery.Infrastructure.Events;
 using Microsoft.Practices.Composite.Events;
+using Microsoft.Practices.Composite.Presentation.Events;
 using Microsoft.Practices.Composite.Regions;
 using System;
 using System.Windows;
@@ -45,6 +46,13 @@ namespace IPhoneRecovery.DeviceInfoModule.DeviceInfoButton
             string strOffPath = "/IPhoneRecovery.DeviceInfoModule;component/Resources/" + strValue + "_DEVICEINFO_off.png";
             BitmapImage ImageOn = new BitmapImage(new Uri(strOnPath, UriKind.Relative));
             BitmapImage ImageOff = new BitmapImage(new Uri(strOffPath, UriKind.Relative));
+
+            // Built like the other module buttons: on when selected or hovered, off otherwise.
+            Button button = baseButtonView.InitializeButtonImageComponent(Properties.Resources.DeviceInfoTitle,
+                ImageOn, ImageOff, ImageOn, ImageOff, Resources["TransparentImageButton"] as Style);
+            MainStackPanel.Children.Add(button);
+            button.Click += DeviceInfoButtonOnClick;
+            eventAggregator.GetEvent<HomePageItemSelectedEvent>().Subscribe(HomePageItemSelectedChanged, ThreadOption.UIThread);
         }
 
         public IDeviceInfoButtonViewModel Model

@@ -10,7 +10,7 @@ namespace IPhoneRecovery.InternetHistoryModule.InternetHistoryList
         string TrialMessageText { get; set; }
         bool TrialMessageGridVisibility { get; set; }
         /// <summary>
-        /// Bound as the grid's ItemsSource, and copied on the UI thread for export.
+        /// The source of the grid's filtered view, and copied on the UI thread for export.
         /// </summary>
         ObservableCollection<InternetHistoryEntry> InternetHistoryEntriesList { get; set; }
     }

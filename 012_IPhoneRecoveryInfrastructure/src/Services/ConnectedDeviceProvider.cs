@@ -1,11 +1,13 @@
 using System;
 using System.Runtime.InteropServices;
 using System.ComponentModel;
+using IPhoneRecovery.Infrastructure.Events;
 using IPhoneRecovery.Infrastructure.Models;
 using IPhoneRecovery.Models;
 using System.Windows;
 using System.Windows.Controls;
 using IPhoneRecovery.ApplicationSettings.Common;
+using Microsoft.Practices.Composite.Events;
 using Microsoft.Practices.Composite.Logging;
 using Microsoft.Practices.Composite.Regions;
 using System.Text;
@@ -781,6 +783,8 @@ namespace IPhoneRecovery.Infrastructure.Services
                     }
                 };
                 cmd.Start();
+                // The tool is killed on shutdown if it still runs then.
+                serviceLocator.GetInstance<IEventAggregator>().GetEvent<AddProcessToKillOnShutdownEvent>().Publish(new AddProcessToKillOnShutdownEvent { Process = cmd });
                 // Both streams are read only after the process has exited.
                 cmd.WaitForExit();
                 bw.ReportProgress(100);

@@ -12,7 +12,7 @@ using System.Threading;
 
 namespace IPhoneRecovery.Core.Views
 {
-    public partial class BackRecoverFromBackupDialogWindow : DialogCustomWindow
+    public partial class BackRecoverFromBackupDialogWindow : DialogCustomWindow, IBackRecoverFromBackupDialogWindow
     {
         readonly IRegionManager regionManager;
 
@@ -52,7 +52,7 @@ namespace IPhoneRecovery.Core.Views
         /// Resets the main window to its starting screen: clears the header, hides the scan report
         /// button, then swaps region content.
         /// </summary>
-        void OkButton_Click(object sender, RoutedEventArgs e)
+        public void OkButton_Click(object sender, RoutedEventArgs e)
         {
             var analyticsApi = ServiceLocator.Current.GetInstance<IAnalyticsApi>();
             analyticsApi.PublishButtonEvent("Back to recovery from backups");

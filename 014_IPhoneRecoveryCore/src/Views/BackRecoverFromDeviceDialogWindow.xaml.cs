@@ -14,7 +14,7 @@ namespace IPhoneRecovery.Core.Views
     /// <summary>
     /// Interaction logic for BackRecoverFromDeviceDialogWindow.xaml
     /// </summary>
-    public partial class BackRecoverFromDeviceDialogWindow : DialogCustomWindow
+    public partial class BackRecoverFromDeviceDialogWindow : DialogCustomWindow, IBackRecoverFromDeviceDialogWindow
     {
         private readonly IRegionManager regionManager;
         private readonly IRecoveryFromButtonsPanelControlView recoveryFromButtonsPanelView;
@@ -46,7 +46,7 @@ namespace IPhoneRecovery.Core.Views
             return base.ShowDialog();
         }
 
-        private void OkButton_Click(object sender, RoutedEventArgs e)
+        public void OkButton_Click(object sender, RoutedEventArgs e)
         {
             var analytics = ServiceLocator.Current.GetInstance<IAnalyticsApi>();
             analytics.PublishButtonEvent("Back to recovery from device");

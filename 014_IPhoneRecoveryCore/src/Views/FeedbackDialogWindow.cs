@@ -8,6 +8,7 @@ namespace IPhoneRecovery.Core.Views
     using System.Windows.Controls;
     using System.Linq;
     using IPhoneRecovery.ApplicationSettings.Common;
+    using Microsoft.Practices.Composite.Logging;
     using Microsoft.Practices.ServiceLocation;
     using System.Net.Mail;
     using System.Net;
@@ -126,9 +127,18 @@ namespace IPhoneRecovery.Core.Views
 
             message.Body = messageBody;
 
-            // Send blocks until the server answers; if it throws, Hide is never reached and the
-            // dialog stays open.
-            client.Send(message);
+            // Send blocks until the server answers; a failure is logged and shown, and the dialog
+            // stays open so the user can try again.
+            try
+            {
+                client.Send(message);
+            }
+            catch (Exception exc)
+            {
+                ServiceLocator.Current.GetInstance<ILoggerFacade>().Log(exc.ToString(), Category.Exception, Priority.High);
+                MessageBox.Show(exc.Message, (string)this.FindResource("CommonError"), MessageBoxButton.OK, MessageBoxImage.Error);
+                return;
+            }
 
             // Hide ends the modal ShowDialog call but keeps this instance alive.
             this.Hide();

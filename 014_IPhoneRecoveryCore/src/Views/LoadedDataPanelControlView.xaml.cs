@@ -31,8 +31,8 @@ namespace IPhoneRecovery.Core.Views
         private readonly BitmapImage bitmapImageButtonOn;
         private readonly BitmapImage bitmapImageButtonOff;
         private readonly SoftwareInTrialDialogWindow softwareInTrialDialogWindow;
-        private readonly BackRecoverFromBackupDialogWindow backRecoverFromBackupDialogWindow;
-        private readonly BackRecoverFromDeviceDialogWindow backRecoverFromDeviceDialogWindow;
+        private readonly IBackRecoverFromBackupDialogWindow backRecoverFromBackupDialogWindow;
+        private readonly IBackRecoverFromDeviceDialogWindow backRecoverFromDeviceDialogWindow;
         private readonly IExportDialogWindowViewModel exportDialogWindowViewModel;
         private readonly IExportToDeviceMainWindow exportToDeviceMainWindow;
         private readonly IDeviceManager deviceManager;

@@ -60,16 +60,16 @@ namespace IPhoneRecovery.Core.Views
         /// </summary>
         private void SearchTextBox_TextChanged(object sender, System.Windows.Controls.TextChangedEventArgs e)
         {
-            // If the sender is not a TextBox, nothing changes.
+            // If the sender is not a TextBox, or no list is shown yet (the first module view is
+            // shown when a scan starts), nothing changes.
             TextBox searchTextBox = sender as TextBox;
-            if (searchTextBox != null)
+            if (searchTextBox != null && applicationCore.ActivatedListViewModel != null)
             {
                 // Only an empty string resets the filter. Whitespace counts as text, so " " gives
                 // "all+ ".
                 if (!string.IsNullOrEmpty(searchTextBox.Text))
                 {
 
-                    // Requires an activated list view model, and a null value here throws.
                     IListViewModel activatedListViewModel = applicationCore.ActivatedListViewModel;
                     if (activatedListViewModel.IsToggleOn)
                     {
