@@ -38,6 +38,8 @@ namespace IPhoneRecovery.Core.Views
             IsRecoveryFromDeviceSelected = true;
 
             InitializeComponent();
+            // The tile styles read from this.Resources come from the skin.
+            serviceLocator.GetInstance<IChangeSkinManager>().AddSkinResource(this);
         }
 
         /// <summary>

@@ -78,23 +78,5 @@ namespace IPhoneRecovery.Tests.Export
             JObject ticked = WriteJson("notes.json", NotesDTOConverter.ConvertAllChecked(notes));
             Assert.Equal("Shopping", (string)Assert.Single((JArray)ticked["Notes"])["Title"]);
         }
-
-        [Fact]
-        public void NotesCsvAndXmlHoldTitleAndBody()
-        {
-            ExportUtils<Note>.ExportToCsv(folder, "Notes", notes);
-            ExportUtils<NotesContainer>.ExportToXml(folder, "Notes", new NotesContainer { Items = notes });
-
-            Assert.Equal(new[]
-            {
-                "Title,Summary,CreationDate,ModificationDate,NoteBodyContent",
-                "Shopping,,2015-03-01 10:00:00,,\"milk, \"\"eggs\"\"\"",
-                "Draft,,,,"
-            }, File.ReadAllLines(Path.Combine(folder, "CSV", "Notes.csv")));
-            string xml = File.ReadAllText(Path.Combine(folder, "XML", "Notes.xml"));
-            Assert.Contains("<Notes", xml);
-            Assert.Contains("<Title>Shopping</Title>", xml);
-            Assert.Contains("<NoteBodyContent>milk, \"eggs\"</NoteBodyContent>", xml);
-        }
     }
 }

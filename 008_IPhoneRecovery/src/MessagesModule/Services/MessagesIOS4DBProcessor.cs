@@ -194,6 +194,7 @@ namespace IPhoneRecovery.MessagesModule.Services
                                 contactFound = true;
                                 regionsService.CurrentDispatcher.Invoke(new Action(() =>
                                     {
+                                        conversationContact.PhoneNumbers.Add(new ContactPhoneNumber { PhoneNumber = groupMember.Address });
                                         if (!string.IsNullOrEmpty(contact.ContactEmailAddressesText))
                                         {
                                             conversationContact.Emails.Add(contact.ContactEmailAddressesText);
@@ -558,9 +559,9 @@ namespace IPhoneRecovery.MessagesModule.Services
                         message.Country = recordSetMsg.GetStringOrHyphen("MSG_COUNTRY");
                         message.RowId = (long)recordSetMsg["MSG_ROW_ID"];
                         String address = recordSetMsg.GetStringOrHyphen("MSG_ADDRESS");
-                        // Only an empty address takes the SMS branch; any other value is treated
-                        // as iMessage and used as the message id.
-                        if (string.IsNullOrEmpty(address))
+                        // Only an empty address (read as a hyphen) takes the SMS branch; any other
+                        // value is treated as iMessage and used as the message id.
+                        if (string.IsNullOrEmpty(address) || address == StringUtils.EmptyStringHyphen)
                         {
                             // SMS
                             message.Service = "SMS";

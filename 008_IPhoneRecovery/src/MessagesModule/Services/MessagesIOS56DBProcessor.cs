@@ -213,14 +213,14 @@ namespace IPhoneRecovery.MessagesModule.Services
                         //2a. For phone number, attempt to link to contact in Contacts
                         if (PhoneNumberUtils.IsPhoneNumber(member.Address))
                         {
-                            // A matched contact adds its email and name; its number is not added
-                            // here.
+                            // A matched contact adds the member's number, its email and name.
                             Contact contact = FindContactFromContactsListByPhoneNumber(member.Address, ref sender);
                             if (contact != null)
                             {
                                 contactFound = true;
                                 regionsService.CurrentDispatcher.Invoke(() =>
                                 {
+                                    conversationContact.PhoneNumbers.Add(new ContactPhoneNumber { PhoneNumber = member.Address });
                                     // The contact's email text is added as a single entry, even if
                                     // it lists several addresses.
                                     if (!String.IsNullOrEmpty(contact.ContactEmailAddressesText))
@@ -641,9 +641,9 @@ namespace IPhoneRecovery.MessagesModule.Services
                         };
 
                         string recipient = dataR.GetStringOrHyphen("MSG_ADDRESS");
-                        // An empty message address marks the message as SMS; otherwise it is
-                        // treated as iMessage, and only then are the flags read.
-                        if (string.IsNullOrEmpty(recipient))
+                        // An empty message address (read as a hyphen) marks the message as SMS;
+                        // otherwise it is treated as iMessage, and only then are the flags read.
+                        if (string.IsNullOrEmpty(recipient) || recipient == StringUtils.EmptyStringHyphen)
                         {
                             message.Service = "SMS";
                             message.Id = dataR.GetStringOrHyphen("GM_ADDRESS");
