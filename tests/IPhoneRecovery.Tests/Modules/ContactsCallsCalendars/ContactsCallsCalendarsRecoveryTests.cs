@@ -3,8 +3,6 @@ using System.ComponentModel;
 using System.Data.SQLite;
 using System.IO;
 using System.Linq;
-using System.Runtime.CompilerServices;
-using System.Security.Cryptography;
 using System.Text;
 using IPhoneRecovery.CalendarsModule.Services;
 using IPhoneRecovery.CallHistoryModule.Services;
@@ -20,47 +18,8 @@ namespace IPhoneRecovery.Tests.Modules.ContactsCallsCalendars
     /// it through the module service's own path (the WPF-free part of the service; its constructor
     /// builds images) and runs the module's carvers on rows the test deleted.
     /// </summary>
-    public class ContactsCallsCalendarsRecoveryTests : IDisposable
+    public class ContactsCallsCalendarsRecoveryTests : BackupFolderTests
     {
-        private readonly string backup = Directory.CreateTempSubdirectory("ccc").FullName;
-        private BackgroundWorker worker = new BackgroundWorker();
-
-        public void Dispose()
-        {
-            SQLiteConnection.ClearAllPools();
-            Directory.Delete(backup, true);
-        }
-
-        private IDeviceInfo Device()
-        {
-            return new DeviceInfo { BackupLocation = backup };
-        }
-
-        private static T Service<T>()
-        {
-            return (T)RuntimeHelpers.GetUninitializedObject(typeof(T));
-        }
-
-        /// <summary>Creates the file named SHA1(domain-path), as iTunes stores it, and runs the SQL.</summary>
-        private string Database(string domainPath, params string[] sql)
-        {
-            string name = Convert.ToHexString(SHA1.HashData(Encoding.UTF8.GetBytes(domainPath))).ToLowerInvariant();
-            string path = Path.Combine(backup, name);
-            using (var connection = new SQLiteConnection("data source=" + path))
-            {
-                connection.Open();
-                foreach (string statement in new[] { "PRAGMA secure_delete=OFF" }.Concat(sql))
-                {
-                    using (var command = new SQLiteCommand(statement, connection))
-                    {
-                        command.ExecuteNonQuery();
-                    }
-                }
-            }
-
-            return path;
-        }
-
         private static string Columns(int from, int to)
         {
             return string.Concat(Enumerable.Range(from, to - from + 1).Select(i => ", c" + i));

@@ -3,8 +3,6 @@ using System.ComponentModel;
 using System.Data.SQLite;
 using System.IO;
 using System.Linq;
-using System.Runtime.CompilerServices;
-using System.Security.Cryptography;
 using System.Text;
 using IPhoneRecovery.ContactsModule.Services;
 using IPhoneRecovery.Infrastructure.Models;
@@ -20,47 +18,8 @@ namespace IPhoneRecovery.Tests.Modules.MessagesWhatsApp
     /// reaches it through the module service's own path (its constructor builds images, so it is
     /// not run) and runs the module's carvers on rows the test deleted.
     /// </summary>
-    public class MessagesWhatsAppRecoveryTests : IDisposable
+    public class MessagesWhatsAppRecoveryTests : BackupFolderTests
     {
-        private readonly string backup = Directory.CreateTempSubdirectory("mw").FullName;
-        private BackgroundWorker worker = new BackgroundWorker();
-
-        public void Dispose()
-        {
-            SQLiteConnection.ClearAllPools();
-            Directory.Delete(backup, true);
-        }
-
-        private IDeviceInfo Device()
-        {
-            return new DeviceInfo { BackupLocation = backup };
-        }
-
-        private static T Service<T>()
-        {
-            return (T)RuntimeHelpers.GetUninitializedObject(typeof(T));
-        }
-
-        /// <summary>Creates the file named SHA1(domain-path), as iTunes stores it, and runs the SQL.</summary>
-        private string Database(string domainPath, params string[] sql)
-        {
-            string name = Convert.ToHexString(SHA1.HashData(Encoding.UTF8.GetBytes(domainPath))).ToLowerInvariant();
-            string path = Path.Combine(backup, name);
-            using (var connection = new SQLiteConnection("data source=" + path))
-            {
-                connection.Open();
-                foreach (string statement in new[] { "PRAGMA secure_delete=OFF" }.Concat(sql))
-                {
-                    using (var command = new SQLiteCommand(statement, connection))
-                    {
-                        command.ExecuteNonQuery();
-                    }
-                }
-            }
-
-            return path;
-        }
-
         private static string Scalar(string path, string sql)
         {
             using (var connection = new SQLiteConnection("data source=" + path))

@@ -4,7 +4,6 @@ using System.Data.SQLite;
 using System.IO;
 using System.IO.Compression;
 using System.Linq;
-using System.Runtime.CompilerServices;
 using System.Text;
 using IPhoneRecovery.DcmiModule.Models;
 using IPhoneRecovery.DcmiModule.Services;
@@ -22,22 +21,8 @@ namespace IPhoneRecovery.Tests.Modules.NotesDcmiSafari
     /// SHA-1 of domain-path). The services are reached without their constructors, which build
     /// images; their scans hand every row to the UI dispatcher and are read through instead.
     /// </summary>
-    public class NotesDcmiSafariTests : IDisposable
+    public class NotesDcmiSafariTests : BackupFolderTests
     {
-        private readonly string backup = Directory.CreateTempSubdirectory("nds").FullName;
-        private BackgroundWorker worker = new BackgroundWorker();
-
-        public void Dispose()
-        {
-            SQLiteConnection.ClearAllPools();
-            Directory.Delete(backup, true);
-        }
-
-        private static T Service<T>()
-        {
-            return (T)RuntimeHelpers.GetUninitializedObject(typeof(T));
-        }
-
         private string BackupFile(string domainPath)
         {
             return Path.Combine(backup, SHA1Util.SHA1HashStringForUTF8String(domainPath));
@@ -65,7 +50,7 @@ namespace IPhoneRecovery.Tests.Modules.NotesDcmiSafari
         [Fact]
         public void NotesCarverKeepsTheDeletedNoteOfNotesSqliteAndNotTheLiveOne()
         {
-            IDeviceInfo device = new DeviceInfo { BackupLocation = backup };
+            IDeviceInfo device = Device();
             string path = Service<NotesService>().ConnectionFileFullPath(ref device);
             Assert.Equal(BackupFile("HomeDomain-Library/Notes/notes.sqlite"), path);
             Run(path,
@@ -127,7 +112,7 @@ namespace IPhoneRecovery.Tests.Modules.NotesDcmiSafari
         [InlineData("ZALBUM", PhotoDbFileType.UNKNOWN)]
         public void PhotosDatabaseLayoutIsToldByItsTables(string table, PhotoDbFileType expected)
         {
-            IDeviceInfo device = new DeviceInfo { BackupLocation = backup };
+            IDeviceInfo device = Device();
             Run(BackupFile("CameraRollDomain-Media/PhotoData/Photos.sqlite"), "CREATE TABLE " + table + " (Z_PK INTEGER)");
             var service = Service<DcmiService>();
 
@@ -141,7 +126,7 @@ namespace IPhoneRecovery.Tests.Modules.NotesDcmiSafari
         [Fact]
         public void PhotosDatabaseFallsBackToTheMediaDomainFileWhenTheCameraRollOneIsEmpty()
         {
-            IDeviceInfo device = new DeviceInfo { BackupLocation = backup };
+            IDeviceInfo device = Device();
             File.WriteAllBytes(BackupFile("CameraRollDomain-Media/PhotoData/Photos.sqlite"), new byte[0]);
             Assert.Null(Service<DcmiService>().ConnectionString(ref device));
 
