@@ -731,6 +731,18 @@ namespace IPhoneRecovery.DeviceManagement
             }
         }
         /// <summary>
+        /// The caption close button closes the start window, so its Closed handler ends the
+        /// program; a window opened later only hides, as every dialog does.
+        /// </summary>
+        public override void OnDialogCustomWindowCloseClick(object source, MouseButtonEventArgs args)
+        {
+            if (this.IsStartApplicationWindow)
+                Close();
+            else
+                base.OnDialogCustomWindowCloseClick(source, args);
+        }
+
+        /// <summary>
         /// Clicking anywhere moves focus to the grid, which takes it away from any text box that
         /// had it.
         /// </summary>

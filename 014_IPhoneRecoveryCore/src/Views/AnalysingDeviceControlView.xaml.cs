@@ -58,6 +58,7 @@ namespace IPhoneRecovery.Core.Views
             this.applicationCore = applicationCore;
             this.analyticsApi = analyticsApi;
             this.logger = logger;
+            this.stopAnalysingDialogWindow = new StopAnalysingDialogWindow();
 
             // The language dictionary must be merged first. The FindResource calls below throw if
             // a key is missing, and the cast throws if the resource is not a string.
@@ -102,6 +103,8 @@ namespace IPhoneRecovery.Core.Views
 
         private void StopButton_Click(object sender, RoutedEventArgs e)
         {
+            // Its OK stops the device backup; one dialog is reused, since it hides on close.
+            this.stopAnalysingDialogWindow.ShowDialog();
         }
 
         /// <summary>

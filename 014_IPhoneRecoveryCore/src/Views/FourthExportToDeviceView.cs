@@ -220,14 +220,27 @@ namespace IPhoneRecovery.Core.Views
                 }));
                 // "All" and "ticked only" both visit every category. Each Export* method decides
                 // for itself between ConvertAll and ConvertAllChecked.
+                // Each kind exported moves the bar by a sixth; the Cancel button stops the export
+                // before the next kind.
+                Func<int, bool> exportedKinds = kinds =>
+                {
+                    worker.ReportProgress(kinds * 100 / 6);
+                    return e.Cancel = worker.CancellationPending;
+                };
                 if (exportAllOrTickedOnly)
                 {
                     ExportMessages(exportDirectoryInfo, exportFolder, connectedDeviceId);
+                    if (exportedKinds(1)) return;
                     ExportWhatsappMessages(exportDirectoryInfo, exportFolder, connectedDeviceId);
+                    if (exportedKinds(2)) return;
                     ExportContacts(exportDirectoryInfo, exportFolder, connectedDeviceId);
+                    if (exportedKinds(3)) return;
                     ExportCallHistory(exportDirectoryInfo, exportFolder, connectedDeviceId);
+                    if (exportedKinds(4)) return;
                     ExportCalendar(exportDirectoryInfo, exportFolder, connectedDeviceId);
+                    if (exportedKinds(5)) return;
                     ExportNotes(exportDirectoryInfo, exportFolder, connectedDeviceId);
+                    exportedKinds(6);
                 }
                 else if (exportCurrentTab)
                 {
@@ -266,6 +279,8 @@ namespace IPhoneRecovery.Core.Views
                             ExportContacts(exportDirectoryInfo, exportFolder, connectedDeviceId);
                         }
                     }
+
+                    worker.ReportProgress(100);
                 }
             }
             catch (Exception)
@@ -705,6 +720,8 @@ namespace IPhoneRecovery.Core.Views
 
         private void CancelButton_Click(object sender, RoutedEventArgs e)
         {
+            // CancelAsync only sets CancellationPending; Export_DoWork stops before the next kind.
+            ExportBackgroundWorker.CancelAsync();
         }
 
         /// <summary>
