@@ -228,8 +228,9 @@ namespace IPhoneRecovery.DeviceManagement
         }
 
         /// <summary>
-        /// Every build but the CE (retail) builds offers the free trial: the Trial builds and the
-        /// With/Without sync builds that the main window starts.
+        /// Every build but the two CE builds (CERetail, CEDiscounted) offers the free trial: the
+        /// Trial builds, the With/Without sync builds and their new versions, and the Client,
+        /// Personal and RecoveryForIOS builds.
         /// </summary>
         private bool IsTrialBuild()
         {
@@ -604,7 +605,7 @@ namespace IPhoneRecovery.DeviceManagement
                     this.productKey = productKeys[0];
                     break;
                 case "fam":
-                    licenseMode = LicenseMode.GUI_Commercial_Family;
+                    licenseMode = LicenseMode.GUI_Commercial_SingleUser;
                     this.productKey = productKeys[1];
                     break;
                 case "ent":

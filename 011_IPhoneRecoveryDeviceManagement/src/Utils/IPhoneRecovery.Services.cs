@@ -72,8 +72,20 @@ namespace IPhoneRecovery.DeviceManagement.Utils
 				}
 				else
 				{
-					// Has key but no internet connection: a key that cannot be checked is refused.
-					Console.WriteLine("EDD licence not checked: no internet connection.");
+					// Has key but no internet connection, let's go with it for now and we will check later.
+					if (productNameAndActivationCode[0].Equals(eddProductER211E))
+					{
+						// er211e
+						return LicenseMode.FullEnterpriseER211E;
+					}
+					else
+					{
+						// er211
+						if (productNameAndActivationCode[0].Equals(eddProductER211))
+						{
+							return LicenseMode.ER211;
+						}
+					}
 				}
 			}
 

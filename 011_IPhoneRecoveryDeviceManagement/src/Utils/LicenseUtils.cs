@@ -25,14 +25,13 @@ namespace IPhoneRecovery.DeviceManagement.Utils
         }
 
         /// <summary>
-        /// The same prefixes as DeviceLicenceManagementMainWindow.ProcessSoftworkzActivationCode.
+        /// The same modes per prefix as DeviceLicenceManagementMainWindow.ProcessSoftworkzActivationCode:
+        /// "ent" is the enterprise licence, every other code ("sin", "fam", ...) the single-user one.
         /// </summary>
         public static LicenseMode GetLicenseModeForValidActivationCode(string activationCode)
         {
             switch (activationCode.Length >= 3 ? activationCode.Substring(0, 3).ToLower() : activationCode)
             {
-                case "fam":
-                    return LicenseMode.GUI_Commercial_Family;
                 case "ent":
                     return LicenseMode.GUI_Commercial_Enterprise;
                 default:

@@ -279,8 +279,8 @@ namespace IPhoneRecovery.Infrastructure.Services
                                 }
 
                                 // Assigned only when parsing succeeds. If parsing throws, the
-                                // earlier DeviceInfo stays and the lockdown call below uses its
-                                // DeviceId.
+                                // earlier TargetDeviceInfo stays and the lockdown call below uses
+                                // its DeviceId.
                                 TargetDeviceInfo = deviceInfo;
                             }
                             catch (Exception ex)

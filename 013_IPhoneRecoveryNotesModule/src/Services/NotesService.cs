@@ -31,8 +31,8 @@ namespace IPhoneRecovery.NotesModule.Services
     public class NotesService : INotesService, IRecoveryModule
     {
         /// <summary>
-        /// The only source file name. It is joined to the device's backup location to find the
-        /// database.
+        /// The notes database read for live and deleted notes (the iOS 9 NoteStoreSqliteDbName is
+        /// read too). It is joined to the device's backup location to find the database.
         /// </summary>
         private const string NotesIOS641SqliteDbName = "ca3bc056d4da0bbf88b5fb3be254f3b7147e639c";
         private readonly IEventAggregator eventAggregator;

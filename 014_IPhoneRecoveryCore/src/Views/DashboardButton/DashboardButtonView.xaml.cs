@@ -96,8 +96,11 @@ namespace IPhoneRecovery.Core.Views.DashboardButton
         {
             baseButtonView.SelectButton();
 
-            // The scan report is a window, so it is shown as a dialog rather than in a region.
-            eventAggregator.GetEvent<OpenDialogWindowEvent>().Publish(new OpenDialogWindowEvent { Name = "ScanReport" });
+            // GetView looks up views by the interface's full type name. The scan report view must
+            // be registered in ModulesViewShellRegion under that name.
+            IRegion activeRegion = regionManager.Regions["ModulesViewShellRegion"];
+            object ScanReportDialogWindowView = activeRegion.GetView(typeof (IScanReportDialogWindowView).ToString());
+            activeRegion.Activate(ScanReportDialogWindowView);
 
             ActivateLicenseRegion();
         }
