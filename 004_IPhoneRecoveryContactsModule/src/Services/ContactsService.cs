@@ -353,6 +353,8 @@ namespace IPhoneRecovery.ContactsModule.Services
 
                                 using (var innerReader = innerCmd.ExecuteReader())
                                 {
+                                    ContactAddress temp = null;
+                                    long? parentId = null;
                                     while (innerReader.Read())
                                     {
                                         if (sender.CancellationPending)
@@ -371,10 +373,13 @@ namespace IPhoneRecovery.ContactsModule.Services
                                             continue;
                                         }
 
-                                        // Each key/value row becomes its own ContactAddress, so
-                                        // one address with several keys shows up as several
-                                        // ContactAddress entries, each holding one field.
-                                        var temp = new ContactAddress();
+                                        // The rows of one parent_id (they come in a run) are the
+                                        // fields of one ContactAddress.
+                                        if (innerReader.GetInt64OrNull("parent_id") != parentId)
+                                        {
+                                            temp = new ContactAddress();
+                                            parentId = innerReader.GetInt64OrNull("parent_id");
+                                        }
 
                                         var success = false;
                                         if (key == 1)
@@ -429,7 +434,7 @@ namespace IPhoneRecovery.ContactsModule.Services
                                         }
 
                                         // Keys outside 1 to 10, or null keys, add nothing.
-                                        if (success)
+                                        if (success && !newContact.ContactAddresses.Contains(temp))
                                         {
                                             newContact.ContactAddresses.Add(temp);
                                         }
