@@ -40,6 +40,7 @@ namespace IPhoneRecovery.Tests.Modules.ContactsCallsCalendars
                 "INSERT INTO ABMultiValue (record_id, property, identifier, label, value) VALUES (1, 3, 0, 1, '555-0100')",
                 "INSERT INTO ABPerson (First, Last, JobTitle, Birthday, CreationDate, guid) VALUES ('Bob', 'Gone', 'Chef', '1980-01-01', 400000000, '" + guid + "')",
                 "INSERT INTO ABMultiValue (record_id, property, identifier, label, value) VALUES (2, 3, 0, 1, '555-0199')",
+                "INSERT INTO ABPerson (First, Last, CreationDate, guid) VALUES ('Cid', 'Later', 400000000, 'CCCCCCCC-0000-0000-0000-000000000000')",
                 "DELETE FROM ABPerson WHERE ROWID = 2",
                 "DELETE FROM ABMultiValue WHERE record_id = 2");
 
@@ -58,7 +59,8 @@ namespace IPhoneRecovery.Tests.Modules.ContactsCallsCalendars
             var phone = Assert.Single(multiValues.RecoveredFiltered);
             Assert.Equal(("555-0199", 2L, 3L), (phone.Value, phone.RecordId, phone.Property));
 
-            // The GUID index entries tie each person's GUID to its row id, the deleted one included.
+            // The GUID index entries tie each person's GUID to its row id, the deleted one included:
+            // Cid was added after Bob, so Bob's freed index cell lost its first 4 bytes.
             var connections = new ContactABPersonAndMultiValueConnectionSQLiteRecovery();
             connections.DoRecovery(path, ref worker);
             Assert.Contains(connections.Recovered, c => c.Guid == guid && c.RecordId == 2);
