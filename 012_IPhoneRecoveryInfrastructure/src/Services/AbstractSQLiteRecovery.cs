@@ -52,8 +52,9 @@ namespace IPhoneRecovery.Infrastructure.Services
 
         /// <summary>
         /// Sets on item the value of column columnIndex (never called for NULL). Integers of up to
-        /// 32 bits come as Int32, 48 and 64-bit ones as Int64, floats as Double, text as String and
-        /// BLOBs as byte[]. An exception drops the record.
+        /// 24 bits come as Int32; 32-bit ones (dates in whole seconds) as Double, which the date
+        /// branches of every carver read; 48 and 64-bit ones as Int64, floats as Double, text as
+        /// String and BLOBs as byte[]. An exception drops the record.
         /// </summary>
         public abstract void FillModel(long columnIndex, object value, ref T item, SQLiteSignature.TablePattern tablePattern);
 
@@ -286,8 +287,9 @@ namespace IPhoneRecovery.Infrastructure.Services
                 case 1:
                 case 2:
                 case 3:
-                case 4:
                     return (int)SignExtend(ReadBigEndian(data, position, (int)length), (int)length);
+                case 4:
+                    return (double)SignExtend(ReadBigEndian(data, position, 4), 4);
                 case 5:
                 case 6:
                     return SignExtend(ReadBigEndian(data, position, (int)length), (int)length);

@@ -117,10 +117,10 @@ namespace IPhoneRecovery.Tests.Engine
 
             List<Row> found = Carve(path);
 
-            // Boxing as FillModel unboxes it: Int32, Int64 (48-bit), Double, String; NULL never passed.
+            // Boxing as FillModel unboxes it: Double (32-bit), Int64 (48-bit), Double, String; NULL never passed.
             foreach (int i in Enumerable.Range(1, 64))
             {
-                Assert.Contains(found, r => r.RowId == i && (string)r[1] == address + i && Equals(r[2], 1400000000 + i)
+                Assert.Contains(found, r => r.RowId == i && (string)r[1] == address + i && Equals(r[2], 1400000000d + i)
                     && Equals(r[3], i % 2 == 0 ? 5000000000L : (object)12.5) && !r.Columns.ContainsKey(6));
             }
 

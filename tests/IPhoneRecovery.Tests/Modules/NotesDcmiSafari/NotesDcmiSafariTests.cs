@@ -59,7 +59,7 @@ namespace IPhoneRecovery.Tests.Modules.NotesDcmiSafari
                 "ZAUTHOR VARCHAR, ZGUID VARCHAR, ZEXTERNALCONTENTREF BLOB, ZEXTERNALREPRESENTATION VARCHAR, ZSERVERID VARCHAR, ZSUMMARY VARCHAR, ZTITLE VARCHAR)",
                 "CREATE TABLE ZNOTEBODY (Z_PK INTEGER PRIMARY KEY, Z_ENT INTEGER, Z_OPT INTEGER, ZOWNER INTEGER, ZCONTENT VARCHAR)",
                 "INSERT INTO ZNOTE (Z_ENT, Z_OPT, ZBODY, ZSTORE, ZCREATIONDATE, ZMODIFICATIONDATE, ZGUID, ZSUMMARY, ZTITLE) VALUES (9, 2, 1, 1, 400000000.5, 400000100.5, 'G-1', 'milk', 'Shopping')",
-                "INSERT INTO ZNOTE (Z_ENT, Z_OPT, ZBODY, ZSTORE, ZCREATIONDATE, ZMODIFICATIONDATE, ZGUID, ZSUMMARY, ZTITLE) VALUES (9, 2, 2, 1, 410000000.5, 410000100.5, 'G-2', 'door code', 'Secret')",
+                "INSERT INTO ZNOTE (Z_ENT, Z_OPT, ZBODY, ZSTORE, ZCREATIONDATE, ZMODIFICATIONDATE, ZGUID, ZSUMMARY, ZTITLE) VALUES (9, 2, 2, 1, 410000000, 410000100, 'G-2', 'door code', 'Secret')",
                 "DELETE FROM ZNOTE WHERE ZTITLE = 'Secret'");
 
             var notes = new NotesSQLiteRecovery();
@@ -67,7 +67,9 @@ namespace IPhoneRecovery.Tests.Modules.NotesDcmiSafari
 
             var note = Assert.Single(notes.RecoveredFiltered);
             Assert.Equal(("Secret", "door code", 2L, true), (note.Title, note.Summary, note.NoteBodyId, note.Recovered));
-            Assert.Equal(DateUtils.DoubleToIOSDateTime(410000000.5).Value.DateTimeToString(), note.CreationDate);
+            // Whole seconds are stored as 32-bit integers.
+            Assert.Equal((DateUtils.DoubleToIOSDateTime(410000000).Value.DateTimeToString(), DateUtils.DoubleToIOSDateTime(410000100).Value.DateTimeToString()),
+                (note.CreationDate, note.ModificationDate));
         }
 
         /// <summary>The ZDATA of a NoteStore body: gzip of the protobuf Note { noteId, noteData { noteContent { noteTitle } } }.</summary>
