@@ -19,7 +19,7 @@ namespace IPhoneRecovery.Models.ITunesBackups
         public ItunesPrefsPlist ItunesPrefsPlist { get; set; }
 
         /// <summary>
-        /// Each key must be present with the expected type, or the cast throws. The nested
+        /// A missing key leaves its property null; one of another type makes the cast throw. The nested
         /// ItunesPrefs.plist entry is cast to IDictionary and read into a new ItunesPrefsPlist;
         /// IcInfoSidv is never set here.
         /// </summary>

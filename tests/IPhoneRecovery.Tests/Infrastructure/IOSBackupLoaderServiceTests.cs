@@ -80,7 +80,9 @@ namespace IPhoneRecovery.Tests.Infrastructure
             WriteManifest();
             WritePlist("Info.plist", "<key>Device Name</key><string>iPhone5,1</string><key>Product Type</key><string>iPhone5,1</string>" +
                 "<key>Product Version</key><string>9.3.2</string><key>Target Identifier</key><string>0123456789abcdef</string>" +
-                "<key>Last Backup Date</key><date>2016-05-04T14:20:00Z</date>");
+                "<key>Last Backup Date</key><date>2016-05-04T14:20:00Z</date>" +
+                // No PhotosFolder* keys: photo sync was never set up.
+                "<key>iTunes Files</key><dict><key>iTunesPrefs</key><data>cHJlZnM=</data></dict>");
 
             var device = LoadDevice(folder);
 
