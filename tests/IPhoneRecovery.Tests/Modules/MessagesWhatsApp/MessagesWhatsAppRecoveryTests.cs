@@ -55,7 +55,7 @@ namespace IPhoneRecovery.Tests.Modules.MessagesWhatsApp
                 "(8, 'iMessage;-;+15555550202', 45, 3, 'A-1', '+15555550202', 'iMessage')",
                 "INSERT INTO chat_handle_join VALUES (7, 5), (8, 6)",
                 "INSERT INTO message (ROWID, guid, text, handle_id, service, account, date, is_from_me) VALUES (20, 'AAAAAAAA-1111-2222-3333-444444444444', 'still here', 5, 'iMessage', 'e:me', 400000000, 1), " +
-                "(21, '" + goneGuid + "', 'deleted words', 6, 'iMessage', 'e:me', 400000500, 0)",
+                "(21, '" + goneGuid + "', 'deleted words, see you at seven tomorrow', 6, 'iMessage', 'e:me', 400000500, 0)",
                 "INSERT INTO chat_message_join VALUES (7, 20), (8, 21)",
                 "DELETE FROM message WHERE ROWID = 21", "DELETE FROM chat_message_join WHERE message_id = 21",
                 "DELETE FROM chat_handle_join WHERE chat_id = 8", "DELETE FROM chat WHERE ROWID = 8", "DELETE FROM handle WHERE ROWID = 6");
@@ -67,13 +67,15 @@ namespace IPhoneRecovery.Tests.Modules.MessagesWhatsApp
             var messages = new MessagesSQLiteRecovery();
             messages.DoRecovery(path, ref worker);
             var gone = Assert.Single(messages.RecoveredFiltered);
-            Assert.Equal(("deleted words", "6", goneGuid, false), (gone.Text, gone.HandleId, gone.Guid, gone.IsFromMe));
+            Assert.Equal(("deleted words, see you at seven tomorrow", "6", goneGuid, false), (gone.Text, gone.HandleId, gone.Guid, gone.IsFromMe));
             // The same text the live query shows: 2001-based seconds in local time.
             Assert.Equal(Scalar(path, "SELECT DATETIME(400000500 + 978307200, 'unixepoch', 'localtime')"), gone.Date);
 
+            // Handle rows only: nothing read out of the deleted message's guid and text.
             var handles = new MessageHandlesSQLiteRecovery();
             handles.DoRecovery(path, ref worker);
-            Assert.Equal("+15555550202", Assert.Single(handles.RecoveredFiltered).Id);
+            var handle = Assert.Single(handles.RecoveredFiltered);
+            Assert.Equal((6L, "+15555550202"), (handle.RowId, handle.Id));
 
             // The join chain MessagesIOS78DBProcessor follows to name the deleted message's partner.
             var chatHandleJoins = new MessageChatHandleJoinSQLiteRecovery();
