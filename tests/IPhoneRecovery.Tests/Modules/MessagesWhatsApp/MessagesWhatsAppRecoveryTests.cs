@@ -51,7 +51,8 @@ namespace IPhoneRecovery.Tests.Modules.MessagesWhatsApp
                 "CREATE TABLE chat_handle_join (chat_id INTEGER REFERENCES chat (ROWID) ON DELETE CASCADE, handle_id INTEGER REFERENCES handle (ROWID) ON DELETE CASCADE, UNIQUE(chat_id, handle_id))",
                 "CREATE TABLE chat_message_join (chat_id INTEGER REFERENCES chat (ROWID) ON DELETE CASCADE, message_id INTEGER REFERENCES message (ROWID) ON DELETE CASCADE, PRIMARY KEY (chat_id, message_id))",
                 "INSERT INTO handle (ROWID, id, country, service) VALUES (5, '+15555550101', 'us', 'iMessage'), (6, '+15555550202', 'us', 'iMessage')",
-                "INSERT INTO chat (ROWID, guid, style, state, account_id, chat_identifier, service_name) VALUES (7, 'iMessage;-;+15555550101', 45, 3, 'A-1', '+15555550101', 'iMessage'), " +
+                "INSERT INTO chat (ROWID, guid, style, state, account_id, chat_identifier, service_name) VALUES (6, 'iMessage;+;chat912345678901234567890', 43, 3, 'A-1', 'chat912345678901234567890', 'iMessage'), " +
+                "(7, 'iMessage;-;+15555550101', 45, 3, 'A-1', '+15555550101', 'iMessage'), " +
                 "(8, 'iMessage;-;+15555550202', 45, 3, 'A-1', '+15555550202', 'iMessage')",
                 "INSERT INTO chat_handle_join VALUES (7, 5), (8, 6)",
                 "INSERT INTO message (ROWID, guid, text, handle_id, service, account, date, is_from_me) VALUES (20, 'AAAAAAAA-1111-2222-3333-444444444444', 'still here', 5, 'iMessage', 'e:me', 400000000, 1), " +
@@ -84,6 +85,8 @@ namespace IPhoneRecovery.Tests.Modules.MessagesWhatsApp
             var chats = new MessageChatGuidAndChatIdHandleConnectionSQLiteRecovery();
             chats.DoRecovery(path, ref worker);
             Assert.Contains(chats.RecoveredFiltered, c => c.RowId == 8 && c.Id == "+15555550202");
+            // Chat rows only (no sqlite_sequence name, no message guid), the 36-character guid included.
+            Assert.Equal(new[] { "iMessage;+;chat912345678901234567890", "iMessage;-;+15555550101", "iMessage;-;+15555550202" }, chats.RecoveredFiltered.Select(c => c.Guid).OrderBy(g => g, StringComparer.Ordinal));
             var guidRowIds = new MessageGuidAndRowIdConnectionSQLiteRecovery();
             guidRowIds.DoRecovery(path, ref worker);
             Assert.Contains(guidRowIds.RecoveredFiltered, g => g.Guid == goneGuid && g.RowId == 21);
