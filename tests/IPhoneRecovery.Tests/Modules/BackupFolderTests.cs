@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.ComponentModel;
 using System.Data.SQLite;
 using System.IO;
@@ -20,6 +21,9 @@ namespace IPhoneRecovery.Tests.Modules
         protected readonly string backup = Directory.CreateTempSubdirectory("backup").FullName;
         protected BackgroundWorker worker = new BackgroundWorker();
 
+        /// <summary>Values for the @names that the SQL given to Database uses.</summary>
+        protected readonly Dictionary<string, object> values = new Dictionary<string, object>();
+
         public void Dispose()
         {
             SQLiteConnection.ClearAllPools();
@@ -36,7 +40,7 @@ namespace IPhoneRecovery.Tests.Modules
             return (T)RuntimeHelpers.GetUninitializedObject(typeof(T));
         }
 
-        /// <summary>Creates the file named SHA1(domain-path), as iTunes stores it, and runs the SQL.</summary>
+        /// <summary>Creates the file named SHA1(domain-path), as iTunes stores it, and runs the SQL with its values.</summary>
         protected string Database(string domainPath, params string[] sql)
         {
             string name = Convert.ToHexString(SHA1.HashData(Encoding.UTF8.GetBytes(domainPath))).ToLowerInvariant();
@@ -48,6 +52,8 @@ namespace IPhoneRecovery.Tests.Modules
                 {
                     using (var command = new SQLiteCommand(statement, connection))
                     {
+                        foreach (var value in values.Where(v => statement.Contains(v.Key)))
+                            command.Parameters.AddWithValue(value.Key, value.Value);
                         command.ExecuteNonQuery();
                     }
                 }

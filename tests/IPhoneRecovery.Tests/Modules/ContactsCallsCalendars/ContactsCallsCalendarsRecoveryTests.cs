@@ -29,6 +29,7 @@ namespace IPhoneRecovery.Tests.Modules.ContactsCallsCalendars
         public void ContactsCarversKeepDeletedPersonAndPhoneAndJoinItsGuidToItsRowId()
         {
             const string guid = "0A1B2C3D-4E5F-6071-8293-A4B5C6D7E8F9";
+            values["@guid"] = guid;
             string path = Database("HomeDomain-Library/AddressBook/AddressBook.sqlitedb",
                 "CREATE TABLE ABPerson (ROWID INTEGER PRIMARY KEY AUTOINCREMENT, First TEXT, Last TEXT, Middle TEXT, FirstPhonetic TEXT, MiddlePhonetic TEXT, LastPhonetic TEXT, " +
                 "Organization TEXT, Department TEXT, Note TEXT, Kind INTEGER, Birthday TEXT, JobTitle TEXT, Nickname TEXT, Prefix TEXT, Suffix TEXT, FirstSort TEXT, LastSort TEXT, " +
@@ -38,7 +39,7 @@ namespace IPhoneRecovery.Tests.Modules.ContactsCallsCalendars
                 "CREATE TABLE ABMultiValue (UID INTEGER PRIMARY KEY, record_id INTEGER, property INTEGER, identifier INTEGER, label INTEGER, value TEXT, guid TEXT)",
                 "INSERT INTO ABPerson (First, Last, JobTitle, CreationDate, guid) VALUES ('Ann', 'Live', 'Pilot', 400000000, 'AAAAAAAA-0000-0000-0000-000000000000')",
                 "INSERT INTO ABMultiValue (record_id, property, identifier, label, value) VALUES (1, 3, 0, 1, '555-0100')",
-                "INSERT INTO ABPerson (First, Last, JobTitle, Birthday, CreationDate, guid) VALUES ('Bob', 'Gone', 'Chef', '1980-01-01', 400000000, '" + guid + "')",
+                "INSERT INTO ABPerson (First, Last, JobTitle, Birthday, CreationDate, guid) VALUES ('Bob', 'Gone', 'Chef', '1980-01-01', 400000000, @guid)",
                 "INSERT INTO ABMultiValue (record_id, property, identifier, label, value) VALUES (2, 3, 0, 1, '555-0199')",
                 "INSERT INTO ABPerson (First, Last, CreationDate, guid) VALUES ('Cid', 'Later', 400000000, 'CCCCCCCC-0000-0000-0000-000000000000')",
                 "DELETE FROM ABPerson WHERE ROWID = 2",

@@ -41,6 +41,7 @@ namespace IPhoneRecovery.Tests.Modules.MessagesWhatsApp
         public void IOS7SmsDbCarversBringBackDeletedMessageHandleAndTheJoinsToItsChat()
         {
             const string goneGuid = "5F0C8E3A-9B1D-4C2E-8F7A-6D5B4C3A2B1C";
+            values["@goneGuid"] = goneGuid;
             string path = Database("HomeDomain-Library/SMS/sms.db",
                 "CREATE TABLE message (ROWID INTEGER PRIMARY KEY AUTOINCREMENT, guid TEXT UNIQUE NOT NULL, text TEXT, replace INTEGER DEFAULT 0, service_center TEXT, handle_id INTEGER DEFAULT 0, " +
                 "subject TEXT, country TEXT, attributedBody BLOB, version INTEGER DEFAULT 0, type INTEGER DEFAULT 0, service TEXT, account TEXT, account_guid TEXT, error INTEGER DEFAULT 0, " +
@@ -56,7 +57,7 @@ namespace IPhoneRecovery.Tests.Modules.MessagesWhatsApp
                 "(8, 'iMessage;-;+15555550202', 45, 3, 'A-1', '+15555550202', 'iMessage')",
                 "INSERT INTO chat_handle_join VALUES (7, 5), (8, 6)",
                 "INSERT INTO message (ROWID, guid, text, handle_id, service, account, date, is_from_me) VALUES (20, 'AAAAAAAA-1111-2222-3333-444444444444', 'still here', 5, 'iMessage', 'e:me', 400000000, 1), " +
-                "(21, '" + goneGuid + "', 'deleted words, see you at seven tomorrow', 6, 'iMessage', 'e:me', 400000500, 0)",
+                "(21, @goneGuid, 'deleted words, see you at seven tomorrow', 6, 'iMessage', 'e:me', 400000500, 0)",
                 "INSERT INTO chat_message_join VALUES (7, 20), (8, 21)",
                 "DELETE FROM message WHERE ROWID = 21", "DELETE FROM chat_message_join WHERE message_id = 21",
                 "DELETE FROM chat_handle_join WHERE chat_id = 8", "DELETE FROM chat WHERE ROWID = 8", "DELETE FROM handle WHERE ROWID = 6");
@@ -119,12 +120,13 @@ namespace IPhoneRecovery.Tests.Modules.MessagesWhatsApp
         public void WhatsAppCarverKeepsDeletedMessageOfTheSharedContainerDatabase()
         {
             const string jid = "447700900123@s.whatsapp.net";
+            values["@jid"] = jid;
             // Only the app group's copy exists: the service falls back to it.
             string path = Database("AppDomainGroup-group.net.whatsapp.WhatsApp.shared-ChatStorage.sqlite",
                 "CREATE TABLE ZWAMESSAGE (Z_PK INTEGER PRIMARY KEY" + Columns("Z", 1, 11) + ", ZISFROMME INTEGER" + Columns("Z", 13, 24) +
                 ", ZMESSAGEDATE TIMESTAMP, ZSENTDATE TIMESTAMP, ZFROMJID VARCHAR, ZMEDIASECTIONID VARCHAR, ZPHASH VARCHAR, ZPUSHNAME VARCHAR, ZSTANZAID VARCHAR, ZTEXT VARCHAR, ZTOJID VARCHAR)",
-                "INSERT INTO ZWAMESSAGE (ZISFROMME, ZMESSAGEDATE, ZFROMJID, ZPUSHNAME, ZSTANZAID, ZTEXT) VALUES (0, 400000000, '" + jid + "', 'Ann', 'S1', 'hello')",
-                "INSERT INTO ZWAMESSAGE (ZISFROMME, ZMESSAGEDATE, ZSTANZAID, ZTEXT, ZTOJID) VALUES (1, 400000100, 'S2', 'gone now', '" + jid + "')",
+                "INSERT INTO ZWAMESSAGE (ZISFROMME, ZMESSAGEDATE, ZFROMJID, ZPUSHNAME, ZSTANZAID, ZTEXT) VALUES (0, 400000000, @jid, 'Ann', 'S1', 'hello')",
+                "INSERT INTO ZWAMESSAGE (ZISFROMME, ZMESSAGEDATE, ZSTANZAID, ZTEXT, ZTOJID) VALUES (1, 400000100, 'S2', 'gone now', @jid)",
                 "DELETE FROM ZWAMESSAGE WHERE ZSTANZAID = 'S2'");
 
             var service = Service<WhatsAppService>();
