@@ -64,7 +64,7 @@ namespace IPhoneRecovery.CalendarsModule.CalendarsList
             if (View.IsLicenseTextVisible())
             {
                 // Matches "deleted" and every "deleted+text" search alike.
-                if (filter.StartsWith("deleted"))
+                if (filter != null && filter.StartsWith("deleted"))
                 {
                     View.SetLicenseText(true);
                 }
