@@ -185,9 +185,8 @@ namespace IPhoneRecovery.CalendarsModule.Services
                                 }
                                 else if (pattern1 == "TEXT")
                                 {
-                                    // Decoded with the system ANSI code page of Encoding.Default,
-                                    // not UTF-8.
-                                    string val = Encoding.Default.GetString(bytes, i - colLength, colLength);
+                                    // Decoded as UTF-8, the text encoding of the database.
+                                    string val = Encoding.UTF8.GetString(bytes, i - colLength, colLength);
 
                                     // Only text columns 0, 2, 4 and 24 fill the appointment; other
                                     // text columns are read past.
