@@ -176,7 +176,7 @@ namespace IPhoneRecovery.CallHistoryModule.CallHistoryList
             {
                 // Page numbers are one-based and Pages is zero-based. The number is clamped first,
                 // then used to index.
-                this.CurrentPageNumber = this.CurrentPageNumber - 1 < 1 ? 1 : this.CurrentPageNumber - 1;
+                this.CurrentPageNumber = this.CurrentPageNumber - 1 < 1 ? 1 : Math.Min(this.CurrentPageNumber - 1, this.PageCount);
                 this.CurrentPage = this.Pages[this.CurrentPageNumber - 1];
             }
         }
@@ -186,7 +186,7 @@ namespace IPhoneRecovery.CallHistoryModule.CallHistoryList
             if (this.Pages != null && this.Pages.Count > 0)
             {
                 // Stays on the last page instead of running past PageCount.
-                this.CurrentPageNumber = this.CurrentPageNumber + 1 > this.PageCount ? this.PageCount : this.CurrentPageNumber + 1;
+                this.CurrentPageNumber = this.CurrentPageNumber + 1 > this.PageCount ? this.PageCount : Math.Max(this.CurrentPageNumber + 1, 1);
                 this.CurrentPage = this.Pages[this.CurrentPageNumber - 1];
             }
         }
