@@ -155,7 +155,9 @@ namespace IPhoneRecovery.CallHistoryModule.CallHistoryList
             set
             {
                 this.callHistory = value;
+                this.CvsCallHistory.Source = value;
                 this.OnPropertyChanged("CallHistory");
+                this.OnPropertyChanged("AllCallHistory");
             }
         }
 
