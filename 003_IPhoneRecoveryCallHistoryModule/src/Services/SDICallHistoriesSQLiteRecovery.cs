@@ -109,6 +109,7 @@ namespace IPhoneRecovery.CallHistoryModule.Services
                                             TotalDataSize += (huffmanSize) - 1;
                                             int ser = huffman_calc(typesStart + i, huffmanSize, bytes);
                                             results = getDataType(ser);
+                                            i += huffmanSize - 1;
                                         }
                                         else
                                         {
@@ -149,7 +150,7 @@ namespace IPhoneRecovery.CallHistoryModule.Services
                                             //no need to grab it, just set value true/false
                                             if (i == 3)//Flags
                                             {
-                                                CR.Flags = big_endian((index - size), size, bytes);
+                                                CR.Flags = type == "1" ? 1 : 0;
                                              
                                             }
                                         }
@@ -204,7 +205,7 @@ namespace IPhoneRecovery.CallHistoryModule.Services
                                             try
                                             {
 
-                                                string text = Encoding.Default.GetString(bytes, (index - size), size);
+                                                string text = Encoding.UTF8.GetString(bytes, (index - size), size);
                                                 if (i == 0)
                                                 {
                                                     CR.Address = text;
