@@ -176,7 +176,7 @@ namespace IPhoneRecovery.ContactsModule.ContactsList
             }
             catch (Exception ex)
             {
-
+                throw;
             }
         }
 
