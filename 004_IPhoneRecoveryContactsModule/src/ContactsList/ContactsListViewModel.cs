@@ -33,8 +33,8 @@ namespace IPhoneRecovery.ContactsModule.ContactsList {
 
             //Search & Filter
             CvsContacts = new CollectionViewSource();
-            // The view source wraps the initial collection; replacing Contacts later does not
-            // rebind it, so the filtered view keeps showing the first collection.
+            // The view source wraps the initial collection; replacing Contacts later rebinds it
+            // to the new collection.
             CvsContacts.Source = contacts;
             CvsContacts.Filter += ApplyFilter;
         }
@@ -179,7 +179,9 @@ namespace IPhoneRecovery.ContactsModule.ContactsList {
             get { return contacts; }
             set {
                 contacts = value;
+                CvsContacts.Source = contacts;
                 OnPropertyChanged("Contacts");
+                OnPropertyChanged("AllContacts");
             }
         }
 
