@@ -107,7 +107,7 @@ namespace IPhoneRecovery.ContactsModule.Services
         }
 
         /// <summary>
-        /// Decodes bytes with the system ANSI code page. It returns an empty string when the span
+        /// Decodes bytes as UTF-8, the text encoding of the database. It returns an empty string when the span
         /// starts at or past the end, or when it would reach the last byte. For example, with a
         /// 10-byte array, start 5 and length 5 returns "" because 5 + 5 &gt;= 10.
         /// </summary>
@@ -124,7 +124,7 @@ namespace IPhoneRecovery.ContactsModule.Services
             }
             else
             {
-                return Encoding.Default.GetString(b, start, length);
+                return Encoding.UTF8.GetString(b, start, length);
             }
 
         }
@@ -335,7 +335,7 @@ namespace IPhoneRecovery.ContactsModule.Services
                     int hiphenflag = 0;
 
                     // Moves past the whole zero run to the first byte of possible record data.
-                    for (; lpBuf[ff] == 0x00; ff++)
+                    for (; ff < buflen - 1 && lpBuf[ff] == 0x00; ff++)
                     {
                     }
 
@@ -471,7 +471,7 @@ namespace IPhoneRecovery.ContactsModule.Services
                             {
                                 if (lpBuf[ff + 1] == 0x00 && lpBuf[ff + 2] == 0x00 && lpBuf[ff + 3] == 0x00 && lpBuf[ff + 4] == 0x00 && lpBuf[ff + 5] == 0x00)
                                 {
-                                    for (; lpBuf[ff + 1] == 0x00; ff++)
+                                    for (; ff < (buflen - (1 * 4096)) && lpBuf[ff + 1] == 0x00; ff++)
                                     {
                                     }
                                 }
@@ -882,12 +882,11 @@ namespace IPhoneRecovery.ContactsModule.Services
                                                 }
                                                 if (birthdayValue > 0)
                                                 {
-                                                    // birthdayValue is unsigned. A value from 1 to 12
-                                                    // would wrap around on subtraction, but the quotient
-                                                    // is still added below, so small non-zero types can
-                                                    // add large amounts. The 1200 cap further on throws
-                                                    // out a record whose total gets that large.
-                                                    birthdayValue = (birthdayValue - 13) / 2;
+                                                    // birthdayValue is unsigned, so a value of 13 or
+                                                    // less is set to 0 instead of being subtracted. The
+                                                    // 1200 cap further on throws out a record whose
+                                                    // total gets too large.
+                                                    birthdayValue = birthdayValue > 13 ? (birthdayValue - 13) / 2 : 0;
                                                 }
                                                 if (birthdayValue > 0)
                                                 {
@@ -948,7 +947,7 @@ namespace IPhoneRecovery.ContactsModule.Services
                                             if ((k1 < q4) && birthdayLen > 0)
                                             {
                                                 birthdayLen = birthdayLen <= (q4 - k1) ? birthdayLen : q4 - k1;
-                                                k1 = k1 + k1;
+                                                k1 = k1 + birthdayLen;
                                             }
                                             else birthdayLen = 0;
                                             if ((k1 < q4) && notesLen > 0)
