@@ -157,7 +157,7 @@ namespace IPhoneRecovery.DcmiModule.DcmiList
             {
                 // The number is clamped first, then the page is taken at number minus 1, so page 1
                 // stays on page 1.
-                CurrentPageNumber = CurrentPageNumber - 1 < 1 ? 1 : CurrentPageNumber - 1;
+                CurrentPageNumber = CurrentPageNumber - 1 < 1 ? 1 : Math.Min(CurrentPageNumber - 1, PageCount);
                 CurrentPage = Pages[CurrentPageNumber - 1];
             }
         }
@@ -166,7 +166,7 @@ namespace IPhoneRecovery.DcmiModule.DcmiList
         {
             if (Pages != null && Pages.Count > 0)
             {
-                CurrentPageNumber = CurrentPageNumber + 1 > PageCount ? PageCount : CurrentPageNumber + 1;
+                CurrentPageNumber = CurrentPageNumber + 1 > PageCount ? PageCount : Math.Max(CurrentPageNumber + 1, 1);
                 CurrentPage = Pages[CurrentPageNumber - 1];
             }
         }
