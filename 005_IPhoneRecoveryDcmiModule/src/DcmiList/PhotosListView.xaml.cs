@@ -172,26 +172,30 @@ namespace IPhoneRecovery.DcmiModule.DcmiList
             }
         }
         /// <summary>
-        /// Wired to both events of a row checkbox, but it acts on Model.SelectedFolder and copies
-        /// that folder's state down to each of its Dcmis. It needs Model and SelectedFolder to be
-        /// non-null.
+        /// Wired to both events of a row checkbox. It acts on the folder bound to that row and copies
+        /// that folder's state down to each of its Dcmis.
         /// </summary>
         private void UpCheckboxContact_Checked(object sender, RoutedEventArgs e)
         {
             if (sender != null)
             {
+                var folder = ((CheckBox)sender).DataContext as DcmiFolder;
+                if (folder == null)
+                {
+                    return;
+                }
                 if (((CheckBox)sender).IsChecked == true)
                 {
-                    Model.SelectedFolder.IsChecked = true;
-                    foreach (var dcmi in Model.SelectedFolder.Dcmis)
+                    folder.IsChecked = true;
+                    foreach (var dcmi in folder.Dcmis)
                     {
                         dcmi.IsChecked = true;
                     }
                 }
                 else
                 {
-                    Model.SelectedFolder.IsChecked = false;
-                    foreach (var dcmi in Model.SelectedFolder.Dcmis)
+                    folder.IsChecked = false;
+                    foreach (var dcmi in folder.Dcmis)
                     {
                         dcmi.IsChecked = false;
                     }
