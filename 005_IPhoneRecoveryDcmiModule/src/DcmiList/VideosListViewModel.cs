@@ -164,7 +164,9 @@ namespace IPhoneRecovery.DcmiModule.DcmiList
             set
             {
                 folders = value;
+                this.CvsVideos.Source = folders;
                 OnPropertyChanged("Folders");
+                OnPropertyChanged("AllVideos");
             }
         }
 
