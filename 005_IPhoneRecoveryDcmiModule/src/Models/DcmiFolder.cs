@@ -143,7 +143,9 @@ namespace IPhoneRecovery.DcmiModule.Models
                         set
                         {
                                 dcmis = value; 
+                                CvsDcmis.Source = dcmis;
                                 OnPropertyChanged("Dcmis");
+                                OnPropertyChanged("AllDcmis");
                         }
                 }
 
