@@ -191,8 +191,8 @@ namespace IPhoneRecovery.InternetHistoryModule.InternetHistoryList
         {
             if (Pages != null && Pages.Count > 0)
             {
-                // The number is clamped to 1 first because the page index is derived from it.
-                CurrentPageNumber = CurrentPageNumber - 1 < 1 ? 1 : (CurrentPageNumber - 1);
+                // The number is clamped to 1..PageCount first because the page index is derived from it.
+                CurrentPageNumber = CurrentPageNumber - 1 < 1 ? 1 : Math.Min(CurrentPageNumber - 1, PageCount);
                 CurrentPage = Pages[CurrentPageNumber - 1];
             }
         }
@@ -201,7 +201,7 @@ namespace IPhoneRecovery.InternetHistoryModule.InternetHistoryList
             if (Pages != null && Pages.Count > 0)
             {
                 // Clamped at PageCount, so Next on the last page stays there.
-                CurrentPageNumber = CurrentPageNumber + 1 > PageCount ? PageCount : CurrentPageNumber + 1;
+                CurrentPageNumber = CurrentPageNumber + 1 > PageCount ? PageCount : Math.Max(CurrentPageNumber + 1, 1);
                 CurrentPage = Pages[CurrentPageNumber - 1];
             }
         }
