@@ -74,7 +74,7 @@ namespace IPhoneRecovery.InternetHistoryModule.InternetHistoryList
                 // The setter stores the new value before calling this, so the new filter is read
                 // here. Both "deleted" and "deleted+text" count as the deleted view for the
                 // license text.
-                if (filter.StartsWith("deleted"))
+                if (filter != null && filter.StartsWith("deleted"))
                 {
                     View.SetLicenseText(true);
                 }
@@ -178,7 +178,9 @@ namespace IPhoneRecovery.InternetHistoryModule.InternetHistoryList
             set
             {
                 internetHistoryEntriesList = value;
+                CvsInternetHistory.Source = internetHistoryEntriesList;
                 OnPropertyChanged("InternetHistoryEntriesList");
+                OnPropertyChanged("AllInternetHistory");
             }
         }
 
