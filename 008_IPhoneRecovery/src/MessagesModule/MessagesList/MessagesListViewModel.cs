@@ -59,9 +59,9 @@ namespace IPhoneRecovery.MessagesModule.MessagesList
 
             if (View.IsLicenseTextVisible())
             {
-                // This check runs only while the license text is showing. A null Filter reaching
-                // this point would throw on StartsWith.
-                if (filter.StartsWith("deleted"))
+                // This check runs only while the license text is showing; a null Filter counts
+                // as not deleted.
+                if (filter != null && filter.StartsWith("deleted"))
                 {
                     View.SetLicenseText(true);
                 }
@@ -84,8 +84,8 @@ namespace IPhoneRecovery.MessagesModule.MessagesList
             if (String.IsNullOrEmpty(Filter) || Filter.Length == 0)
             {
                 // The filter is pushed into each contact so that the contact can narrow its own
-                // AllMessages. The plain "deleted" case does not push it, so those contacts keep
-                // the filter they had before.
+                // AllMessages. The plain "deleted" case pushes it as well, so no contact keeps
+                // the filter it had before.
                 conversationContactFiltered.Filter = Filter;
                 e.Accepted = true;
             }
@@ -93,6 +93,7 @@ namespace IPhoneRecovery.MessagesModule.MessagesList
             {
                 if (Filter.Equals("deleted"))
                 {
+                    conversationContactFiltered.Filter = Filter;
                     if (conversationContactFiltered.ContainsDeletedMessage)
                     {
                         e.Accepted = true;
