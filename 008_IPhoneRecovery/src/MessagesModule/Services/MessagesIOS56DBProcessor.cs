@@ -34,7 +34,7 @@ namespace IPhoneRecovery.MessagesModule.Services
 
         /// <summary>
         /// Set only when recovery runs; if Process is called with runRecoveryAlgorithm false before
-        /// any earlier run, this is still null when RecoverDeletedMessages enumerates it.
+        /// any earlier run, this is still null and RecoverDeletedMessages treats it as empty.
         /// </summary>
         private List<IPhoneRecovery.Models.Messages.Message> recoveredFiltered;
         /// <summary>
@@ -431,7 +431,7 @@ namespace IPhoneRecovery.MessagesModule.Services
             }
 
             int unknownConversationContactCounter = 1;
-            foreach (IPhoneRecovery.Models.Messages.Message recoveredMessage in recoveredFiltered)
+            foreach (IPhoneRecovery.Models.Messages.Message recoveredMessage in recoveredFiltered ?? new List<IPhoneRecovery.Models.Messages.Message>())
             {
                 if (sender.CancellationPending)
                 {
