@@ -98,7 +98,7 @@ namespace IPhoneRecovery.MessagesModule.Services
         {
             // The chat-table query runs first. So any database that has a chat table is classified
             // as IOS78, whatever else it contains.
-            string queryIOS456 = @"SELECT name FROM sqlite_master WHERE type='message'";
+            string queryIOS456 = @"SELECT name FROM sqlite_master WHERE type='table' AND name='message'";
             string queryIOS78 = @"SELECT name FROM sqlite_master WHERE type='table' AND name='chat'";
 
             using (SQLiteCommand command = new SQLiteCommand(connection))
