@@ -245,7 +245,7 @@ namespace IPhoneRecovery.Models.Contacts
 
                     worker.RunWorkerCompleted += (s, e) =>
                     {
-                        if (e.Result is BitmapImage bi)
+                        if (e.Error == null && !e.Cancelled && e.Result is BitmapImage bi)
                         {
                             // RunWorkerCompleted runs on the thread that called RunWorkerAsync
                             // when that thread has a synchronization context, as the WPF UI thread
