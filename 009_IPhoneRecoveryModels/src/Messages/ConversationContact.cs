@@ -121,7 +121,9 @@ namespace IPhoneRecovery.Models.Messages
             set
             {
                 messages = value;
+                CvsMessages.Source = messages;
                 OnPropertyChanged("Messages");
+                OnPropertyChanged("AllMessages");
             }
         }
 
