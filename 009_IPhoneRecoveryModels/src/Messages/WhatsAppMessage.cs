@@ -163,7 +163,7 @@ namespace IPhoneRecovery.Models.Messages
 
             if (IsFromMe)
             {
-                var indexOfLastMessageCharacter = ZFromJid.IndexOf("@", StringComparison.Ordinal);
+                var indexOfLastMessageCharacter = (ZFromJid ?? string.Empty).IndexOf("@", StringComparison.Ordinal);
 
                 if (indexOfLastMessageCharacter > 0)
                 {
@@ -172,7 +172,7 @@ namespace IPhoneRecovery.Models.Messages
             }
             else
             {
-                var indexOfLastMessageCharacter = ZToJid.IndexOf("@", StringComparison.Ordinal);
+                var indexOfLastMessageCharacter = (ZToJid ?? string.Empty).IndexOf("@", StringComparison.Ordinal);
 
                 if (indexOfLastMessageCharacter > 0)
                 {
