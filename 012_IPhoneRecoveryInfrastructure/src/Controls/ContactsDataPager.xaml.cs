@@ -207,7 +207,7 @@ namespace IPhoneRecovery.Infrastructure.Controls
             if (Pages != null)
             {
                 // Clamp first, then index from the new number. Page n sits at Pages[n - 1].
-                CurrentPageNumber = CurrentPageNumber - 1 < 1 ? 1 : CurrentPageNumber - 1;
+                CurrentPageNumber = CurrentPageNumber - 1 < 1 ? 1 : Math.Min(CurrentPageNumber - 1, PageCount);
                 CurrentPage = Pages[CurrentPageNumber - 1];
             }
         }
@@ -217,7 +217,7 @@ namespace IPhoneRecovery.Infrastructure.Controls
             if (Pages != null)
             {
                 // Stops at PageCount, so Next on the last page keeps it.
-                CurrentPageNumber = CurrentPageNumber + 1 > PageCount ? PageCount : CurrentPageNumber + 1;
+                CurrentPageNumber = CurrentPageNumber + 1 > PageCount ? PageCount : Math.Max(CurrentPageNumber + 1, 1);
                 CurrentPage = Pages[CurrentPageNumber - 1];
             }
         }
@@ -235,8 +235,9 @@ namespace IPhoneRecovery.Infrastructure.Controls
         {
             if (Pages != null)
             {
-                // The text box binding already sets CurrentPageNumber on each keystroke. Go only
-                // swaps in the matching page.
+                // The text box binding already sets CurrentPageNumber on each keystroke. Go keeps
+                // the number within 1 to PageCount and swaps in the matching page.
+                CurrentPageNumber = CurrentPageNumber < 1 ? 1 : (CurrentPageNumber > PageCount ? PageCount : CurrentPageNumber);
                 CurrentPage = Pages[CurrentPageNumber - 1];
             }
         }
