@@ -136,7 +136,7 @@ namespace IPhoneRecovery.Infrastructure.Controls
                 // Both labels overlay the same two columns, so the control takes the wider one
                 // plus 28. Labels of 40 and 46 give 74.
                 Width = Math.Max(borderLeft.ActualWidth, borderRight.ActualWidth) + 28;
-                BeginStoryboard((Storyboard)Resources["MoveRight"]);
+                BeginStoryboard((Storyboard)Resources[IsLeftValue ? "MoveRight" : "MoveLeft"]);
             }
         }
 
