@@ -163,9 +163,11 @@ namespace IPhoneRecovery.Infrastructure.ExportServer
                         Console.WriteLine("HTTP Status Code: " + (int)response.StatusCode);
                     }
                 }
+                throw;
             }
             catch (Exception)
             {
+                throw;
             }
         }
 
