@@ -35,7 +35,8 @@ namespace IPhoneRecovery.Infrastructure.Services
 					foreach (var column in columns)
 					{
 						var content = ExportBehaviour.GetExportString(column);
-						exporter.AddColumn(content);
+						var property = string.IsNullOrEmpty(content) ? null : item.GetType().GetProperty(content);
+						exporter.AddColumn(property != null ? Convert.ToString(property.GetValue(item, null)) : string.Empty);
 					}
 					exporter.AddLineBreak();
 				}
