@@ -151,7 +151,14 @@ namespace IPhoneRecovery.Infrastructure.Services
 
         public void searchingForConnectedDeviceComplete(object sender, RunWorkerCompletedEventArgs e)
         {
-
+            if (e.Error != null)
+            {
+                logger.Log(e.Error.ToString(), Category.Exception, Priority.Medium);
+                if (!StopReportingProgress)
+                {
+                    StartSearchingForConnectedDevice();
+                }
+            }
         }
 
         /// <summary>
