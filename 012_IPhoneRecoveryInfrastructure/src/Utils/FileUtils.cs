@@ -70,9 +70,8 @@ namespace IPhoneRecovery.Infrastructure.Utils
 
             using (var compressedStream = new MemoryStream(data))
             {
-                // OpenOrCreate does not truncate, so writing fewer bytes than an existing file
-                // holds leaves its old tail in place.
-                using (var outStream = new FileStream(fileFullPath, FileMode.OpenOrCreate, FileAccess.Write))
+                // Create truncates an existing file, so no old tail is left past the new data.
+                using (var outStream = new FileStream(fileFullPath, FileMode.Create, FileAccess.Write))
                 {
                     byte[] buffer = new byte[compressedStream.Length];
                     compressedStream.Read(buffer, 0, (int) compressedStream.Length);

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Xml.Serialization;
 using IPhoneRecovery.Infrastructure.Export;
+using IPhoneRecovery.Infrastructure.Utils;
 using IPhoneRecovery.Models.Calendar;
 using Xunit;
 
@@ -53,6 +54,17 @@ namespace IPhoneRecovery.Tests.Infrastructure
             }
             var workbook = File.ReadAllText(Path.Combine(folder, "MS Excel", "Calendar.xls"));
             Assert.Contains("Type=\"String\">Dentist, 2nd visit</", workbook);
+        }
+
+        [Fact]
+        public void ProfileImageWrittenOverALongerFileKeepsOnlyTheNewBytes()
+        {
+            string path = Path.Combine(folder, "ABFullSizeImage_Format_RecID_1_RowID_1.jpg");
+            File.WriteAllBytes(path, new byte[] { 1, 2, 3, 4, 5, 6 });
+
+            FileUtils.CreateFile(new byte[] { 9, 8 }, path);
+
+            Assert.Equal(new byte[] { 9, 8 }, File.ReadAllBytes(path));
         }
     }
 }
