@@ -184,7 +184,7 @@ namespace IPhoneRecovery.NotesModule.NotesList
             {
                 // Clamps at 1 and sets the number before indexing, so the index always uses the
                 // clamped value. On page 1 it stays on page 1.
-                CurrentPageNumber = CurrentPageNumber - 1 < 1 ? 1 : CurrentPageNumber - 1;
+                CurrentPageNumber = CurrentPageNumber - 1 < 1 ? 1 : Math.Min(CurrentPageNumber - 1, PageCount);
                 CurrentPage = Pages[CurrentPageNumber - 1];
             }
         }
@@ -194,7 +194,7 @@ namespace IPhoneRecovery.NotesModule.NotesList
             if (Pages != null && Pages.Count > 0)
             {
                 // Clamps at PageCount, so Next on the last page keeps it.
-                CurrentPageNumber = CurrentPageNumber + 1 > PageCount ? PageCount : CurrentPageNumber + 1;
+                CurrentPageNumber = CurrentPageNumber + 1 > PageCount ? PageCount : Math.Max(CurrentPageNumber + 1, 1);
                 CurrentPage = Pages[CurrentPageNumber - 1];
             }
         }
