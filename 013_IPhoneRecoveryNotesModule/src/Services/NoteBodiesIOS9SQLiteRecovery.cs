@@ -52,6 +52,7 @@ namespace IPhoneRecovery.NotesModule.Services
                     {
                         if (this.Sender.CancellationPending || recordIndex + columnOffset > data.Length - 1)
                         {
+                            flag = false;
                             break;
                         }
 
