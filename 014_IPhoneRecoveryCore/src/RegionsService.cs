@@ -311,6 +311,9 @@ namespace IPhoneRecovery.Core
 
         private void FullRecoverFromIOSBackup_DoComplete(object sender, RunWorkerCompletedEventArgs e)
         {
+            if (e.Error != null)
+                logger.Log(e.Error.ToString(), Category.Exception, Priority.High);
+
             CurrentDispatcher.Invoke((Action)(() =>
             {
                 // Stopped before the modal report dialog opens, because ShowDialog pumps messages
