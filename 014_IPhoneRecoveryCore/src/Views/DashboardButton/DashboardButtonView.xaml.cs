@@ -55,6 +55,8 @@ namespace IPhoneRecovery.Core.Views.DashboardButton
 
             baseButtonView = new BaseButtonView();
 
+            eventAggregator.GetEvent<HomePageItemSelectedEvent>().Subscribe(HomePageItemSelectedChanged);
+
             // The configured sub key prefixes both image names. For example, the key "X" gives
             // "/IPhoneRecovery.Core;component/Resources/X_DASHBOARD_on.png" and a matching "_off"
             // file.
