@@ -94,7 +94,7 @@ namespace IPhoneRecovery.Core.Views
             {
                 sb.AppendLine(Environment.NewLine + "(" + productType + ")");
             }
-            this.ConnectedDeviceInfoTextBlock.Text = string.Format(sb.ToString());
+            this.ConnectedDeviceInfoTextBlock.Text = sb.ToString();
            
         }
 
