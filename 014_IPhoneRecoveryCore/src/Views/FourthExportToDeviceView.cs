@@ -107,12 +107,18 @@ namespace IPhoneRecovery.Core.Views
         }
 
         /// <summary>
-        /// This runs once DoWork returns, including when DoWork's catch has absorbed an exception.
-        /// The completed page is therefore shown and every list is unticked whether or not any file
-        /// was written.
+        /// This runs once DoWork returns or throws. When DoWork threw, the error is shown and the
+        /// lists keep their ticks; otherwise the completed page is shown and every list is
+        /// unticked.
         /// </summary>
         private void Export_DoComplete(object sender, RunWorkerCompletedEventArgs e)
         {
+            if (e.Error != null)
+            {
+                MessageBox.Show(e.Error.Message);
+                return;
+            }
+
             exportToDeviceMainWindow.ShowPageAccordingToState(ExportToDeviceGuiOperationState.ExportCompleted);
 
             // Remove all ticks in all listviews
@@ -285,6 +291,7 @@ namespace IPhoneRecovery.Core.Views
             }
             catch (Exception)
             {
+                throw;
             }
         }
 
