@@ -37,8 +37,8 @@ namespace IPhoneRecovery.NotesModule.NotesList {
         }
 
         /// <summary>
-        /// Setting the filter refreshes the view right away, and a null value then throws in
-        /// StartsWith when the licence text is visible.
+        /// Setting the filter refreshes the view right away; a null value counts as not deleted
+        /// for the licence text.
         /// </summary>
         public string Filter {
             get { return filter; }
@@ -55,7 +55,7 @@ namespace IPhoneRecovery.NotesModule.NotesList {
             // The licence text shows deleted counts for "deleted" filters and all counts for other
             // filters.
             if(View.IsLicenseTextVisible()) {
-                if(filter.StartsWith("deleted")) {
+                if(filter != null && filter.StartsWith("deleted")) {
                     View.SetLicenseText(true);
                 }
                 else {
