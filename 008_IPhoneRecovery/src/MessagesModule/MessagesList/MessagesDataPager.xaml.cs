@@ -185,9 +185,9 @@ namespace IPhoneRecovery.MessagesModule.MessagesList
         {
             if (Pages != null && Pages.Count > 0)
             {
-                // The number is clamped to 1 first and then used as the index, so this order must
+                // The number is clamped to 1..PageCount first and then used as the index, so this order must
                 // stay.
-                this.CurrentPageNumber = this.CurrentPageNumber - 1 < 1 ? 1 : this.CurrentPageNumber - 1;
+                this.CurrentPageNumber = this.CurrentPageNumber - 1 < 1 ? 1 : Math.Min(this.CurrentPageNumber - 1, this.PageCount);
                 this.CurrentPage = Pages[this.CurrentPageNumber - 1];
             }
         }
@@ -196,7 +196,7 @@ namespace IPhoneRecovery.MessagesModule.MessagesList
             if (Pages != null && Pages.Count > 0)
             {
                 // Clamps to the last page, so Next on the last page keeps it.
-                this.CurrentPageNumber = this.CurrentPageNumber + 1 > this.PageCount ? this.PageCount : this.CurrentPageNumber + 1;
+                this.CurrentPageNumber = this.CurrentPageNumber + 1 > this.PageCount ? this.PageCount : Math.Max(this.CurrentPageNumber + 1, 1);
                 this.CurrentPage = Pages[this.CurrentPageNumber - 1];
             }
         }
