@@ -50,7 +50,9 @@ namespace IPhoneRecovery.Models
             set
             {
                 whatsAppMessages = value;
+                CvsWhatsAppMessages.Source = whatsAppMessages;
                 OnPropertyChanged("WhatsAppMessages");
+                OnPropertyChanged("AllWhatsAppMessages");
             }
         }
 
@@ -68,8 +70,8 @@ namespace IPhoneRecovery.Models
 
         #region Collection
         /// <summary>
-        /// The view source is bound to this first collection instance. A collection assigned later
-        /// through WhatsAppMessages is not picked up by the view.
+        /// The view source is bound to this first collection instance; a collection assigned later
+        /// through WhatsAppMessages replaces it in the view.
         /// </summary>
         public WhatsAppContact()
         {

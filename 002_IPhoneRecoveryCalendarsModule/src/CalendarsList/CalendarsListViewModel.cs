@@ -176,7 +176,9 @@ namespace IPhoneRecovery.CalendarsModule.CalendarsList
             set
             {
                 calendarItems = value;
+                CvsCalItems.Source = calendarItems;
                 OnPropertyChanged("CalendarItems");
+                OnPropertyChanged("AllCalItems");
             }
         }
 

@@ -144,7 +144,9 @@ namespace IPhoneRecovery.NotesModule.NotesList {
             get { return notes; }
             set {
                 notes = value;
+                CvsNotes.Source = notes;
                 OnPropertyChanged("Notes");
+                OnPropertyChanged("AllNotes");
             }
         }
 

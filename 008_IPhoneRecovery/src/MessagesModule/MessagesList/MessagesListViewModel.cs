@@ -22,8 +22,8 @@ namespace IPhoneRecovery.MessagesModule.MessagesList
             this.regionManager = regionManager;
             HeaderInfo = Properties.Resources.MessagesTitle;
 
-            // The collection view wraps this instance. If ConversationContacts is later replaced
-            // through its setter, the view keeps showing the old collection.
+            // The collection view wraps this instance; replacing ConversationContacts later
+            // rebinds it to the new collection.
             conversationContacts = new ObservableCollection<ConversationContact>();
             CvsConversationContacts = new CollectionViewSource();
             CvsConversationContacts.Source = conversationContacts;
@@ -164,7 +164,9 @@ namespace IPhoneRecovery.MessagesModule.MessagesList
             set
             {
                 conversationContacts = value;
+                CvsConversationContacts.Source = conversationContacts;
                 OnPropertyChanged("ConversationContacts");
+                OnPropertyChanged("AllConversationContacts");
             }
         }
 

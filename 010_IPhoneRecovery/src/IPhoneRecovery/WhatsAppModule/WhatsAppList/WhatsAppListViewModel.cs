@@ -182,7 +182,9 @@ namespace IPhoneRecovery.WhatsAppModule.WhatsAppList
             set
             {
                 conversationContacts = value;
+                CvsConversationContacts.Source = conversationContacts;
                 OnPropertyChanged("ConversationContacts");
+                OnPropertyChanged("AllConversationContacts");
             }
         }
 
