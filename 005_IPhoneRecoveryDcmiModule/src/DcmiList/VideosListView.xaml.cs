@@ -192,19 +192,24 @@ namespace IPhoneRecovery.DcmiModule.DcmiList
 
                 /// <summary>
                 /// Handles the checkbox above the video list, which only mirrors
-                /// SelectedFolder.IsChecked through a OneWay binding. Model and
-                /// Model.SelectedFolder must both be non-null here.
+                /// SelectedFolder.IsChecked through a OneWay binding. It acts on the folder bound
+                /// to that checkbox, and does nothing while no folder is selected.
                 /// </summary>
                 private void UpCheckboxContact_Checked(object sender, RoutedEventArgs e)
                 {
                         if (sender != null)
                         {
+                                var folder = ((CheckBox) sender).DataContext as DcmiFolder;
+                                if (folder == null)
+                                {
+                                        return;
+                                }
                                 if (((CheckBox) sender).IsChecked == true)
                                 {
                                         //check folder checkbox
-                                        Model.SelectedFolder.IsChecked = true;
+                                        folder.IsChecked = true;
                                         //check all videos checkboxes
-                                        foreach (var dcmi in Model.SelectedFolder.Dcmis)
+                                        foreach (var dcmi in folder.Dcmis)
                                         {
                                                 dcmi.IsChecked = true;
                                         }
@@ -212,9 +217,9 @@ namespace IPhoneRecovery.DcmiModule.DcmiList
                                 else
                                 {
                                         //uncheck folder checkbox
-                                        Model.SelectedFolder.IsChecked = false;
+                                        folder.IsChecked = false;
                                         //uncheck all videos checkboxes
-                                        foreach (var dcmi in Model.SelectedFolder.Dcmis)
+                                        foreach (var dcmi in folder.Dcmis)
                                         {
                                                 dcmi.IsChecked = false;
                                         }
