@@ -96,10 +96,11 @@ namespace IPhoneRecovery.WhatsAppModule.WhatsAppList
             }
             else
             {
-                // Plain "deleted" is matched before the "deleted+" prefix, and unlike the other
-                // modes it leaves the contact's own Filter unchanged.
+                // Plain "deleted" is matched before the "deleted+" prefix, and like the other
+                // modes it pushes the filter to the contact.
                 if (Filter.Equals("deleted"))
                 {
+                    messageContact.Filter = Filter;
                     if (messageContact.ContainsDeletedMessage)
                     {
                         e.Accepted = true;
