@@ -515,9 +515,8 @@ namespace IPhoneRecovery.Infrastructure.Models
         {
             if (IOSBackup != null && IOSBackup.DirectoryInfo != null)
             {
-                // Only errors thrown while setting up or starting the worker are swallowed. Errors
-                // inside DoWork come back through e.Result, and a faulted result throws when it is
-                // read in the completed handler.
+                // Errors thrown while setting up or starting the worker are swallowed. An error
+                // inside DoWork comes back in e.Error, and the size is then left as it was.
                 try
                 {
                     BackgroundWorker worker = new BackgroundWorker();
@@ -527,7 +526,7 @@ namespace IPhoneRecovery.Infrastructure.Models
                         e.Result = result;
                     }; worker.RunWorkerCompleted += delegate(object s, RunWorkerCompletedEventArgs e)
                     {
-                        string size = e.Result as string;
+                        string size = e.Error == null ? e.Result as string : null;
                         if (!string.IsNullOrEmpty(size))
                         {
                             // Dispatcher.CurrentDispatcher belongs to the thread that raises the
