@@ -147,11 +147,16 @@ namespace IPhoneRecovery.Infrastructure.Services
         }
 
         /// <summary>
-        /// Left empty because the search loop only ends through cancellation, and all screen
-        /// changes happen in the progress handler.
+        /// The search loop ends through cancellation or an error, and all screen changes happen in
+        /// the progress handler. After an error the error is logged and the search starts again.
         /// </summary>
         public void searchingForConnectedDeviceComplete(object sender, RunWorkerCompletedEventArgs e)
         {
+            if (e.Error != null)
+            {
+                logger.Log(e.Error.ToString(), Category.Exception, Priority.Medium);
+                StartSearchingForConnectedDevice();
+            }
         }
 
         /// <summary>
