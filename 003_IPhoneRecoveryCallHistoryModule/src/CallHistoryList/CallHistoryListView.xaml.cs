@@ -182,7 +182,9 @@ namespace IPhoneRecovery.CallHistoryModule.CallHistoryList
                 }
             }
             catch (Exception)
-            { }
+            {
+                throw;
+            }
         }
 
         private void CallHistoryListView_OnInitialized(object sender, EventArgs e)

@@ -151,12 +151,17 @@ namespace IPhoneRecovery.Core.Views
                     }));
         }
         /// <summary>
-        /// Runs on the UI thread after every export, because Export_DoWork never lets an exception
-        /// escape. The rating dialog is modal.
+        /// Runs on the UI thread after every export. When Export_DoWork threw, the error is shown
+        /// instead of the rating dialog. The rating dialog is modal.
         /// </summary>
         private void Export_DoComplete(object sender, RunWorkerCompletedEventArgs e)
         {
             exportingDialogWindowViewModel.View.Hide();
+            if (e.Error != null)
+            {
+                MessageBox.Show(e.Error.Message);
+                return;
+            }
             if (e.Cancelled)
                 return;
             var rateExportExperienceWindow = ServiceLocator.Current.GetInstance<IRateExportExperienceWindow>();
@@ -347,6 +352,7 @@ namespace IPhoneRecovery.Core.Views
             }
             catch (Exception)
             {
+                throw;
             }
         }
 

@@ -92,7 +92,9 @@ namespace IPhoneRecovery.MessagesModule.MessagesList
                 }
             }
             catch (Exception)
-            { }
+            {
+                throw;
+            }
         }
 
         public void UncheckAll()

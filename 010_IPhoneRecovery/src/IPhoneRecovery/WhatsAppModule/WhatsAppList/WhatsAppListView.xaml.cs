@@ -93,7 +93,9 @@ namespace IPhoneRecovery.WhatsAppModule.WhatsAppList
                 }
             }
             catch (Exception)
-            { }
+            {
+                throw;
+            }
         }
 
         public void UncheckAll()
