@@ -49,7 +49,7 @@ namespace IPhoneRecovery.MessagesModule.Services
                     {
                         // double.MinValue serves as the "no date parsed" sentinel. Messages that
                         // carry it are skipped rather than matched on text alone.
-                        if (!recoveredMessage.OriginalDate.Equals(Convert.ToDouble(double.MinValue)))
+                        if (!recoveredMessage.OriginalDate.Equals(double.MinValue))
                         {
                                 using (SQLiteCommand command = new SQLiteCommand(cnn))
                                 {
