@@ -142,11 +142,11 @@ namespace IPhoneRecovery.DcmiModule.Services
                                     string expPat = ExportFilePath(cameraRollPhotoRoot, dcmi.DcmiName);
                                     if (expPat == null) continue;
                                     FileInfo expFile = new FileInfo(expPat);
-                                    // A name already present gets "(1)" after its extension, e.g.
-                                    // "IMG_0001.JPG(1)". Overwrite is allowed, so an earlier "(1)"
-                                    // file with the same name is replaced.
+                                    // A name already present gets the first free "(n)" after its
+                                    // extension, e.g. "IMG_0001.JPG(1)", then "IMG_0001.JPG(2)", so
+                                    // no earlier copy with the same name is replaced.
                                     if (expFile.Exists) {
-                                        expPat += "(1)";
+                                        expPat = FreeCopyPath(expPat);
                                         File.Copy(dcmi.DcmiPath, expPat, true);
                                     } else {
                                         File.Copy(dcmi.DcmiPath, expPat, true);
@@ -175,7 +175,7 @@ namespace IPhoneRecovery.DcmiModule.Services
                                     if (expPat == null) continue;
                                     FileInfo expFile = new FileInfo(expPat);
                                     if (expFile.Exists) {
-                                        expPat += "(1)";
+                                        expPat = FreeCopyPath(expPat);
                                         File.Copy(dcmi.DcmiPath, expPat, true);
                                     } else {
                                         File.Copy(dcmi.DcmiPath, expPat, true);
@@ -204,7 +204,7 @@ namespace IPhoneRecovery.DcmiModule.Services
                                     if (expPat == null) continue;
                                     FileInfo expFile = new FileInfo(expPat);
                                     if (expFile.Exists) {
-                                        expPat += "(1)";
+                                        expPat = FreeCopyPath(expPat);
                                         File.Copy(dcmi.DcmiPath, expPat, true);
                                     } else {
                                         File.Copy(dcmi.DcmiPath, expPat, true);
@@ -236,7 +236,7 @@ namespace IPhoneRecovery.DcmiModule.Services
                                     if (expPat == null) continue;
                                     FileInfo expFile = new FileInfo(expPat);
                                     if (expFile.Exists) {
-                                        expPat += "(1)";
+                                        expPat = FreeCopyPath(expPat);
                                         File.Copy(dcmi.DcmiPath, expPat, true);
                                     } else {
                                         File.Copy(dcmi.DcmiPath, expPat, true);
@@ -265,7 +265,7 @@ namespace IPhoneRecovery.DcmiModule.Services
                                     if (expPat == null) continue;
                                     FileInfo expFile = new FileInfo(expPat);
                                     if (expFile.Exists) {
-                                        expPat += "(1)";
+                                        expPat = FreeCopyPath(expPat);
                                         File.Copy(dcmi.DcmiPath, expPat, true);
                                     } else {
                                         File.Copy(dcmi.DcmiPath, expPat, true);
@@ -294,7 +294,7 @@ namespace IPhoneRecovery.DcmiModule.Services
                                     if (expPat == null) continue;
                                     FileInfo expFile = new FileInfo(expPat);
                                     if (expFile.Exists) {
-                                        expPat += "(1)";
+                                        expPat = FreeCopyPath(expPat);
                                         File.Copy(dcmi.DcmiPath, expPat, true);
                                     } else {
                                         File.Copy(dcmi.DcmiPath, expPat, true);
@@ -322,6 +322,17 @@ namespace IPhoneRecovery.DcmiModule.Services
             string rootPath = exportRoot.FullName.TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar;
             if (!fullPath.StartsWith(rootPath, StringComparison.OrdinalIgnoreCase)) return null;
             return fullPath;
+        }
+
+        /// <summary>
+        /// The path with the first "(n)" suffix, counting from 1, that names no existing file.
+        /// </summary>
+        private static string FreeCopyPath(string path)
+        {
+            int copy = 1;
+            while (File.Exists(path + "(" + copy + ")"))
+                copy++;
+            return path + "(" + copy + ")";
         }
 
         #region Methods from interface IRecoveryModule

@@ -3,10 +3,14 @@ using System.ComponentModel;
 using System.Data.SQLite;
 using System.IO;
 using System.IO.Compression;
+using System.Collections.ObjectModel;
 using System.Linq;
+using System.Reflection;
+using System.Runtime.CompilerServices;
 using System.Text;
 using IPhoneRecovery.DcmiModule.Models;
 using IPhoneRecovery.DcmiModule.Services;
+using IPhoneRecovery.Infrastructure.Events;
 using IPhoneRecovery.Infrastructure.Models;
 using IPhoneRecovery.InternetHistoryModule.Services;
 using IPhoneRecovery.Models;
@@ -172,6 +176,32 @@ namespace IPhoneRecovery.Tests.Modules.NotesDcmiSafari
             Assert.True(new Dcmi { ZFilename = "IMG_0001.JPG", DcmiPath = older }.IsEquals(new Dcmi { ZFilename = "IMG_0001.JPG", DcmiPath = older + "2" }));
             File.WriteAllText(older, "1234");
             Assert.False(dcmi.IsEquals(new Dcmi { ZFilename = "IMG_0001.JPG", DcmiPath = older }));
+        }
+
+        [Fact]
+        public void PhotosOfOneNameFromThreeFoldersAreAllExported()
+        {
+            var service = Service<DcmiService>();
+            // The folders' views are WPF ones, so each folder gets only its list.
+            foreach (var field in typeof(DcmiService).GetFields().Where(f => f.FieldType == typeof(DcmiFolder)))
+            {
+                var folder = (DcmiFolder)RuntimeHelpers.GetUninitializedObject(typeof(DcmiFolder));
+                typeof(DcmiFolder).GetField("dcmis", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(folder, new ObservableCollection<Dcmi>());
+                field.SetValue(service, folder);
+            }
+            for (int i = 0; i < 3; i++)
+            {
+                string source = Path.Combine(backup, "source" + i);
+                File.WriteAllText(source, "photo " + i);
+                service.cameraRollPhotos.Dcmis.Add(new Dcmi { DcmiName = "IMG_0001.JPG", DcmiPath = source });
+            }
+            string export = Directory.CreateTempSubdirectory("export").FullName;
+            typeof(DcmiService).GetMethod("ExportPhotoVideos", BindingFlags.NonPublic | BindingFlags.Instance)
+                .Invoke(service, new object[] { new ExportPhotosVideosEvent { ExportDirectoryFullname = export, IsPhotosExport = true } });
+
+            string root = Path.Combine(export, "Camera Roll Photos", "IMG_0001.JPG");
+            Assert.Equal(new[] { "photo 0", "photo 1", "photo 2" }, new[] { root, root + "(1)", root + "(2)" }.Select(File.ReadAllText));
+            Directory.Delete(export, true);
         }
 
         [Theory]
