@@ -19,6 +19,7 @@ using Microsoft.Win32;
 using IPhoneRecovery.Infrastructure.ViewModels;
 using System.Diagnostics;
 using System.Threading;
+using System.Threading.Tasks;
 using System.IO;
 using System.Data;
 using System.Data.SQLite;
@@ -790,21 +791,26 @@ namespace IPhoneRecovery.Infrastructure.Services
                 cmd.Start();
                 // The tool is killed on shutdown if it still runs then.
                 serviceLocator.GetInstance<IEventAggregator>().GetEvent<AddProcessToKillOnShutdownEvent>().Publish(new AddProcessToKillOnShutdownEvent { Process = cmd });
-                // Both streams are read only after the process has exited.
+                // Both streams are read while the tool runs, so a full pipe cannot block it, and
+                // their lines are logged after it has exited.
+                Task<String> standardError = cmd.StandardError.ReadToEndAsync();
+                Task<String> standardOutput = cmd.StandardOutput.ReadToEndAsync();
                 cmd.WaitForExit();
                 bw.ReportProgress(100);
 
-                while (!cmd.StandardError.EndOfStream)
+                StringReader errorReader = new StringReader(standardError.Result);
+                while (errorReader.Peek() != -1)
                 {
-                    String strLine = cmd.StandardError.ReadLine();
+                    String strLine = errorReader.ReadLine();
                     logger.Log(strLine, Category.Exception, Priority.High);
                     // Every stderr line is sent as its own failure event with the fixed code -999.
                     analyticsApi.PublishBackupFailed(strLine, -999, regionsService.DeviceInfo);
                 }
 
-                while (!cmd.StandardOutput.EndOfStream)
+                StringReader outputReader = new StringReader(standardOutput.Result);
+                while (outputReader.Peek() != -1)
                 {
-                    String strLine = cmd.StandardOutput.ReadLine();
+                    String strLine = outputReader.ReadLine();
                     logger.Log(strLine, Category.Debug, Priority.High);
                 }
 
