@@ -518,11 +518,16 @@ namespace IPhoneRecovery.Infrastructure.Services
                     // The device info is rebuilt from the backup on disk, and that replaces the
                     // details read from the live device.
                     IDeviceInfo initializedDeviceInfo = backupConnectorService.DeviceInfoInitializationFromBackup(regionsService.DeviceInfo.BackupLocation);
-                    regionsService.DeviceInfo = initializedDeviceInfo;
+                    // A backup that cannot be read back counts as a failed one, and the details
+                    // read from the live device are kept.
+                    if (initializedDeviceInfo == null)
+                        e.Result = new DeviceOperationResult { DeviceOperationResultType = DeviceOperationResultType.DeviceBackupFailed, ResultCode = -1 };
+                    else
+                        regionsService.DeviceInfo = initializedDeviceInfo;
 
                     // Filling up of required fields for the Encryted backup has been already done so
                     // all we need to do is just suggest password Dialog window
-                    if (regionsService.DeviceInfo.IOSBackup.IsEncrypted)
+                    if (initializedDeviceInfo != null && regionsService.DeviceInfo.IOSBackup.IsEncrypted)
                     {
                         // The dialog has to be created and shown on the UI thread. Invoke blocks
                         // this worker until ShowDialog returns, so the worker does not complete
