@@ -403,8 +403,11 @@ namespace IPhoneRecovery.Core.Views
             if (((ExportType)ExportTypeComboBox.SelectedItem).Equals(ExportType.Vcf))
             {
                 ExportAllDataFromCurrentTabRbTextBlock.Text = (string)FindResource("ExportDialogWindowExportAllDataFromContactsTab");
-                // vCard holds contacts only, so exporting every tab is not offered for it.
+                // vCard holds contacts only, so exporting every tab is not offered for it, and a
+                // checked all-data option falls back to all data of the contacts tab.
                 ExportAllDataRb.IsEnabled = false;
+                if (ExportAllDataRb.IsChecked == true)
+                    ExportAllDataFromCurrentTabRb.IsChecked = true;
             }
             else
             {
