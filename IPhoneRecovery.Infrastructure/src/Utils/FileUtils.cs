@@ -225,9 +225,10 @@ namespace IPhoneRecovery.Infrastructure.Utils
 
         public static string GetExtension(string path)
         {
-            // Returns the text from the last dot onward, dot included; a path with no dot makes
-            // LastIndexOf return -1, and Substring throws.
-            return path.Substring((path.LastIndexOf(".", StringComparison.Ordinal)));
+            // Returns the text from the last dot onward, dot included; a path with no dot has
+            // an empty extension.
+            int dot = path.LastIndexOf(".", StringComparison.Ordinal);
+            return dot < 0 ? string.Empty : path.Substring(dot);
         }
     }
 }

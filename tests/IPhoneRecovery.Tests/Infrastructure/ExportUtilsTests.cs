@@ -66,5 +66,12 @@ namespace IPhoneRecovery.Tests.Infrastructure
 
             Assert.Equal(new byte[] { 9, 8 }, File.ReadAllBytes(path));
         }
+
+        [Fact]
+        public void ExtensionRunsFromTheLastDotAndANameWithoutOneHasNone()
+        {
+            Assert.Equal(".jpg", FileUtils.GetExtension("Photo.backup/IMG_0001.jpg"));
+            Assert.Equal(string.Empty, FileUtils.GetExtension("Manifest"));
+        }
     }
 }
